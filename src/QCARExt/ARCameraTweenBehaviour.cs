@@ -32,8 +32,8 @@ namespace QCARExt
 			tweenArgs.Add ("time", 0.5f);
 			tweenArgs.Add ("position", pos);
 			tweenArgs.Add ("rotation", rot);
-			Tween.MoveTo(this.gameObject, tweenArgs);
-			Tween.RotateTo(this.gameObject, tweenArgs);
+			iTween.MoveTo(this.gameObject, tweenArgs);
+			iTween.RotateTo(this.gameObject, tweenArgs);
 			// Clears the flag so TweenToRealPosition is no longer in effect.
 			inTweenToRealPos = false;
 		}

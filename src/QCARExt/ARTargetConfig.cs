@@ -33,9 +33,7 @@ namespace QCARExt
 					retArTargetConfig = ARTargetConfig3DModel.Parse (arTargetConfigDict);
 					break;
 				case "webpage":
-					// This calls Parse with the same dict again, so a "webpage" type recurses
-					// without end.
-					retArTargetConfig = Parse (arTargetConfigDict);
+					retArTargetConfig = new ARTargetConfigWebPage { type = "WebPage" };
 					break;
 				default:
 					retArTargetConfig = null;

@@ -90,7 +90,7 @@ namespace QCARExt
 		private void TaskDownloadCompleteCallback(int taskId, RemoteFileDownloadWorker.DownloadResult downloadResult)
 		{
 
-			if (downloadResult.errorCode == RemoteFileDownloadWorker.ErrorCode.OKAY)
+			if (downloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
 			{
 					downloadCompleted = true;
 			}

@@ -5,9 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using QCARExt.MiniJSON;
-using vsg;
-using svo;
-using vuforia;
+using QCARExt.UtilityTools;
 using UnityEngine;
 
 namespace QCARExt{

@@ -1,0 +1,47 @@
+// Stand-in for Vuforia (QCAR): the AR camera behaviour, the camera device and the background camera (only what src/ calls).
+using UnityEngine;
+
+// While an enabled QCARBehaviour is in the scene the camera runs: the tracker updates the targets' statuses
+// (at once on host calls and data set changes, and each frame here). Stopped, statuses stay as they were.
+public class QCARBehaviour : MonoBehaviour
+{
+    internal static bool Running
+    {
+        get
+        {
+            foreach (QCARBehaviour q in Object.FindObjectsOfType<QCARBehaviour>())
+                if (q != null && q.enabled && q.gameObject.activeInHierarchy) return true;
+            return false;
+        }
+    }
+
+    void Start()
+    {
+        if (Object.FindObjectOfType<SetBGCameraLayerBehaviour>() == null)
+            new GameObject("BackgroundCamera").AddComponent<SetBGCameraLayerBehaviour>();
+    }
+
+    void OnEnable() { TrackerManager.Instance.Refresh(); }
+    void Update() { TrackerManager.Instance.Refresh(); }
+}
+
+// The video background camera that the AR camera creates beside itself.
+public class SetBGCameraLayerBehaviour : MonoBehaviour { }
+
+public class CameraDevice
+{
+    public enum FocusMode { FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO }
+
+    private static CameraDevice sInstance;
+    static CameraDevice() { Host.Resetting += () => sInstance = null; }
+    public static CameraDevice Instance { get { return sInstance ?? (sInstance = new CameraDevice()); } }
+
+    public FocusMode CurrentFocusMode { get; private set; }
+
+    public bool SetFocusMode(FocusMode mode)
+    {
+        CurrentFocusMode = mode;
+        Debug.Log("CameraDevice: focus mode " + mode);
+        return true;
+    }
+}
