@@ -87,7 +87,7 @@ public static class Scenes
 		GameObject screenBall = new GameObject("ScreenBall");
 		ScreenBallCtrl control = screenBall.AddComponent<ScreenBallCtrl>();
 		control.anim = screenBall.AddComponent<Animator>();
-		GameObject ball = Template("Basketball", typeof(Rigidbody), typeof(SphereCollider), typeof(RealBallCtrl));
+		GameObject ball = Template("Basketball", typeof(Rigidbody), typeof(BoxCollider), typeof(RealBallCtrl));
 		ball.transform.parent = screenBall.transform;
 		RealBallCtrl real = ball.GetComponent<RealBallCtrl>();
 		real.m_BasketTrigger = trigger;

@@ -1,4 +1,4 @@
-// Stand-in for the running engine's device side: the host's touches, keys, screen size and GUI clicks/typing.
+// Stand-in for the running engine's device side: the host's touches, keys, location, screen size and GUI clicks/typing.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -48,6 +48,7 @@ namespace UnityEngine
         }
 
         public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
+        public static void SetLocation(float latitude, float longitude) => Input.location.fix = new LocationInfo { latitude = latitude, longitude = longitude };
 
         // Touches for one frame each: every call queues one more frame (the next frame without queued touches).
         public static void SetTouches(params Touch[] touches) { HookInput(); touchFrames.Enqueue(touches ?? new Touch[0]); }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Input, Touch, TouchPhase, KeyCode, Screen (not the engine; only what src/ calls).
+// Stand-in for Unity's engine: Input, Touch, TouchPhase, KeyCode, LocationService, Screen (not the engine; only what src/ calls).
 // The host feeds them through Host (Host.Input.cs).
 using System.Collections.Generic;
 
@@ -38,6 +38,26 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+        public static LocationService location { get; } = new LocationService();
+    }
+
+    public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
+
+    public struct LocationInfo
+    {
+        public float latitude { get; internal set; }
+        public float longitude { get; internal set; }
+    }
+
+    // The device's position: none unless the host gives one (Host.SetLocation); a fix comes at once on Start.
+    public sealed class LocationService
+    {
+        internal LocationInfo? fix;
+        public bool isEnabledByUser => fix.HasValue;
+        public LocationServiceStatus status { get; private set; }
+        public LocationInfo lastData => status == LocationServiceStatus.Running ? fix.Value : default;
+        public void Start() => status = fix.HasValue ? LocationServiceStatus.Running : LocationServiceStatus.Failed;
+        public void Stop() => status = LocationServiceStatus.Stopped;
     }
 
     public static class Screen
