@@ -13,7 +13,7 @@ using UnityEngine;
 
 public static class Program
 {
-	const string Help = "commands: run N | wait SECONDS | send OBJECT METHOD [ARG] | find TARGET | lose TARGET | click LABEL | type INDEX TEXT | key KEYCODE | swipe X1 Y1 X2 Y2 | list | gui | pack IN OUT [1|2] | upload ASSET standalone|ios|android | quit";
+	const string Help = "commands: run N | wait SECONDS | send OBJECT METHOD [ARG] | find TARGET | lose TARGET | click LABEL | type INDEX TEXT | key KEYCODE | swipe X1 Y1 X2 Y2 | hit OBJECT COLLIDER | trigger OBJECT COLLIDER | move OBJECT X Y Z | pick POPUP ITEM | show OBJECT | content OBJECT | list | gui | pack IN OUT [1|2] | upload ASSET standalone|ios|android | quit";
 
 	public static int Main(string[] args)
 	{
@@ -62,10 +62,11 @@ public static class Program
 			case "run": Host.RunFrames(int.Parse(w[1])); break;
 			case "wait": return Time.time + float.Parse(w[1], CultureInfo.InvariantCulture);
 			case "send":
-				GameObject go = GameObject.Find(w[1]);
+				GameObject go = Find(w[1]);
 				if (go == null) { Debug.LogError("Player: no object " + w[1]); break; }
 				if (w.Length > 3) go.SendMessage(w[2], string.Join(" ", w.Skip(3))); else go.SendMessage(w[2]);
 				break;
+			case "content": ShowContent(Find(string.Join(" ", w.Skip(1)))); break;
 			case "find": TrackerHost.SetTargetStatus(w[1], true); break;
 			case "lose": TrackerHost.SetTargetStatus(w[1], false); break;
 			case "click": Host.ClickButton(string.Join(" ", w.Skip(1))); break;
@@ -85,13 +86,64 @@ public static class Program
 				else if (w[2] == "android") BundleUploader.UpdateBundleAndroid(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				else BundleUploader.UpdateBundleStandalone(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				break;
+			// No physics runs: the host plays a collision (or a trigger entered from above) on the newest object of that name.
+			case "hit": Newest(w[1]).SendMessage("OnCollisionEnter", new Collision(Newest(w[2]).GetComponent<Collider>())); break;
+			case "trigger":
+				GameObject other = Newest(w[2]), mover = Newest(w[1]);
+				mover.transform.position = other.transform.position + Vector3.up * 0.5f;
+				mover.SendMessage("OnTriggerEnter", other.GetComponent<Collider>());
+				break;
+			case "move": Newest(string.Join(" ", w.Skip(1).Take(w.Length - 4))).transform.position = new Vector3(P(w[^3]), P(w[^2]), P(w[^1])); break;
+			case "show": Show(Newest(w[1])); break;
+			case "pick": Newest(w[1]).GetComponent<UIPopupList>().value = string.Join(" ", w.Skip(2)); break;
 			case "quit": Host.QuitRequested = true; break;
 			default: Console.WriteLine(Help); break;
 		}
 		return resumeAt;
 	}
 
+	// An object by name or path, or else the first whose name ends with it (target objects have spaces in their names).
+	static GameObject Find(string name)
+	{
+		return GameObject.Find(name) ?? Host.AllObjects().FirstOrDefault(o => o.name.EndsWith(name)) ?? throw new ArgumentException("no object " + name);
+	}
+
+	// What content on a target shows: the pose, the renderers, a video's state and volume.
+	static void ShowContent(GameObject go)
+	{
+		foreach (Transform t in go.GetComponentsInChildren<Transform>(true))
+		{
+			Console.WriteLine(PathOf(t) + (t.gameObject.activeInHierarchy ? "" : " (inactive)") + " position " + t.position + " scale " + t.localScale
+				+ " rotation " + t.localRotation.eulerAngles + string.Concat(t.GetComponents<Renderer>().Select(r => " renderer " + (r.enabled ? "on" : "off"))));
+			DynamicVideoPlaybackBehaviour v = t.GetComponent<DynamicVideoPlaybackBehaviour>();
+			if (v != null) Console.WriteLine("  video " + v.m_path + " " + v.VideoPlayer.GetStatus() + " at " + v.VideoPlayer.GetCurrentPosition().ToString("0.0") + "s volume " + v.VideoPlayer.Volume.ToString("0.00"));
+		}
+	}
+
 	static float P(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	static GameObject Newest(string name)
+	{
+		GameObject go = Host.AllObjects().LastOrDefault(o => o.name == name && o.activeInHierarchy) ?? GameObject.Find(name);
+		if (go == null) throw new ArgumentException("no object " + name);
+		return go;
+	}
+
+	// An object's state for the host's eye: place, motion, sound, animator triggers and shown digits.
+	static void Show(GameObject go)
+	{
+		string s = PathOf(go.transform) + (go.activeInHierarchy ? "" : " (inactive)") + " at " + go.transform.position;
+		if (go.rigidbody != null) s += " velocity " + go.rigidbody.velocity;
+		if (go.audio != null) s += " clip " + (go.audio.clip != null ? go.audio.clip.name : "none") + " volume " + go.audio.volume + (go.audio.isPlaying ? " playing" : "");
+		Animator anim = go.GetComponent<Animator>();
+		if (anim != null) s += " Shoot " + anim.GetBool("Shoot");
+		foreach (TweenAlpha t in go.GetComponents<TweenAlpha>()) s += " alpha(group " + t.tweenGroup + ") " + t.value + (t.enabled ? " playing" : "");
+		UIPopupList popup = go.GetComponent<UIPopupList>();
+		if (popup != null) s += " items " + string.Join(",", popup.items) + " value " + popup.value + " language " + Localization.instance?.currentLanguage;
+		string shown = string.Concat(go.transform.Cast<Transform>().Where(place => place.childCount == 10).Select(place => string.Concat(place.Cast<Transform>().Where(g => g.gameObject.activeSelf).Select(g => g.name))));
+		if (shown.Length > 0) s += " shows " + shown;
+		Console.WriteLine(s);
+	}
 
 	static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 }

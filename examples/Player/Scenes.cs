@@ -65,6 +65,30 @@ public static class Scenes
 	{
 		SampleSightPlus sample = new GameObject("SampleSightPlus").AddComponent<SampleSightPlus>();
 		sample.ARCameraPrefab = Resources.Load("ARCamera") as GameObject;
+		// The scene holds a live AR camera, which "Delete/ReCreate ARCamera" removes and brings back.
+		UnityEngine.Object.Instantiate(sample.ARCameraPrefab).name = "ARCamera";
+		sample.gameObject.AddComponent<SceneLoaderCalls>();
+	}
+
+	// The scene loading API as an app script calls it, on messages the Player sends to SampleSightPlus:
+	// QuickView SCENEID | QuickViewWithoutTracking SCENEID | StartPostponedDownload TARGET | StopLoader.
+	class SceneLoaderCalls : MonoBehaviour
+	{
+		ARSceneLoader loader;
+		string sceneId;
+
+		ARSceneLoader NewLoader(string id)
+		{
+			sceneId = id;
+			loader = (Instantiate(Resources.Load("ARSceneLoader")) as GameObject).GetComponent<ARSceneLoader>();
+			loader.name = "ARSceneLoader" + id;
+			return loader;
+		}
+
+		void QuickView(string id) { StartCoroutine(NewLoader(id).LoadForQuickViewWithUserDefinedImageTarget(GetComponent<SampleSightPlus>().appId, id)); }
+		void QuickViewWithoutTracking(string id) { StartCoroutine(NewLoader(id).LoadForQuickViewWithoutTracking(GetComponent<SampleSightPlus>().appId, id)); }
+		void StartPostponedDownload(string target) { loader.StartPostponedDownload(ARSceneConfig.Load(sceneId).GetDataSetConfig(0), target); }
+		void StopLoader() { loader.Stop(); Debug.Log("Player: " + loader.name + " stopped"); }
 	}
 
 	public static void BuildBasketball()
@@ -119,23 +143,31 @@ public static class Scenes
 			GameObject place = Child(go, "place" + p);
 			glyphs[p] = new Transform[10];
 			for (int d = 0; d < 10; d++) glyphs[p][d] = Child(place, d.ToString(), typeof(MeshRenderer)).transform;
+			for (int d = 1; d < 10; d++) glyphs[p][d].gameObject.SetActive(false); // saved showing 0
 		}
 		return go.AddComponent<T>();
 	}
 
 	public static void BuildWidgets()
 	{
-		// The proxies sit under an image target, as in the scenes they were made for.
-		GameObject target = Child(null, "ImageTarget", typeof(ImageTargetBehaviour));
+		// The proxies sit under an image target, as in the scenes they were made for: one the camera tracks (built
+		// from the camera frame, out of view until `find ImageTarget`), with the status helper the scene loader adds.
+		UnityEngine.Object.Instantiate(Resources.Load("ARCamera")).name = "ARCamera";
+		ImageTracker tracker = TrackerManager.Instance.GetTracker<ImageTracker>();
+		tracker.ImageTargetBuilder.Build("ImageTarget", 240f);
+		DataSet targets = tracker.CreateDataSet();
+		GameObject target = Child(null, "ImageTarget", typeof(TrackableStatusHelperBehaviour));
+		targets.CreateTrackable(tracker.ImageTargetBuilder.GetTrackableSource(), target);
+		tracker.ActivateDataSet(targets);
+		TrackerHost.SetTargetStatus("ImageTarget", false);
 		RemoteTextureProxyV1 texture = Child(target, "RemoteTexture", typeof(MeshRenderer)).AddComponent<RemoteTextureProxyV1>();
 		texture.Mat = texture.renderer.material;
-		texture.AndroidImageId = texture.IOSImageId = "1";
+		texture.AndroidImageId = texture.IOSImageId = "5001";
 		GameObject videoGo = new GameObject("RemoteVideo");
 		videoGo.SetActive(false);
 		videoGo.transform.parent = target.transform;
 		RemoteVideoPlayerProxyV1 video = videoGo.AddComponent<RemoteVideoPlayerProxyV1>();
-		video.lowResVideoId = 1;
-		video.highResVideoId = 2;
+		video.lowResVideoId = video.highResVideoId = 6001;
 		videoGo.SetActive(true);
 
 		GameObject gif = new GameObject("Gif");
@@ -148,23 +180,34 @@ public static class Scenes
 		QRTextureGenerator qr = new GameObject("QR").AddComponent<QRTextureGenerator>();
 		qr.tex = new Texture2D(256, 256);
 
+		// Tweens are saved disabled (an enabled one plays at once), fading from opaque to clear.
 		GameObject panel = new GameObject("Panel");
-		panel.AddComponent<TweenAlpha>();
+		Fade(panel, 0);
 		panel.AddComponent<UIPanelFadeTween>();
 		GameObject tweened = new GameObject("Tweened");
-		tweened.AddComponent<TweenAlpha>().tweenGroup = 1;
+		Fade(tweened, 1);
+		Fade(tweened, 0);
 		tweened.AddComponent<DoTweenerScript>();
 
-		UIButtonActivate activate = new GameObject("ActivateButton").AddComponent<UIButtonActivate>();
+		// The Return key clicks the button that hides the panel.
+		GameObject button = new GameObject("ActivateButton");
+		UIButtonActivate activate = button.AddComponent<UIButtonActivate>();
 		activate.target = panel;
 		activate.state = false;
-		new GameObject("KeyButton").AddComponent<UIButtonKeyBinding>().keyCode = KeyCode.Return;
+		button.AddComponent<UIButtonKeyBinding>().keyCode = KeyCode.Return;
 
 		GameObject popup = new GameObject("Language");
 		popup.AddComponent<UIPopupList>();
 		Localization localization = popup.AddComponent<Localization>();
 		localization.languages = new[] { new TextAsset("English"), new TextAsset("Chinese") };
 		popup.AddComponent<LanguageSelection>();
+	}
+
+	static void Fade(GameObject go, int group)
+	{
+		TweenAlpha tween = go.AddComponent<TweenAlpha>();
+		tween.from = 1f; tween.to = 0f; tween.tweenGroup = group;
+		tween.enabled = false;
 	}
 
 	static TextAsset Gif()

@@ -98,7 +98,7 @@ namespace EvlaVik
 
 			Boolean success = true;
 			try {
-				int.TryParse(value, out argVal);
+				success = int.TryParse(value, out argVal);
 			} catch { 
 				success = false;
 			}
@@ -120,7 +120,7 @@ namespace EvlaVik
 
 			Boolean success = true;
 			try {
-				float.TryParse(value, out argVal);
+				success = float.TryParse(value, out argVal);
 			} catch {
 				success = false;
 			}

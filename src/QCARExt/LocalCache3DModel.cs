@@ -78,7 +78,7 @@ namespace QCARExt
 		
 		public bool Clear ()
 		{
-			LocalFileManager.Instance.DeleteVideoData (Id);
+			LocalFileManager.Instance.DeleteModelData (Id);
 			PlayerPrefs.DeleteKey (RemoteARObjectInfo_3DModel.ComposePrefKey (Id));
 			return true;
 		}

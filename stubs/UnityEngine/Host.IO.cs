@@ -14,7 +14,7 @@ namespace UnityEngine
 
         static bool HookIO()
         {
-            Resetting += () => { OpenedUrls.Clear(); QuitRequested = false; Reachability = null; PlayerPrefs.Reload(); };
+            Resetting += () => { OpenedUrls.Clear(); QuitRequested = false; Reachability = null; Input.location.fix = null; PlayerPrefs.Reload(); };
             return true;
         }
 

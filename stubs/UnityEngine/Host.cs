@@ -182,17 +182,19 @@ namespace UnityEngine
             if (g.InScene)
                 foreach (var x in tree.Where(x => x.activeInHierarchy).ToList())
                     foreach (var mb in x.comps.OfType<MonoBehaviour>().Where(m => m.awoken && !m.disabled && !m.destroyed).ToList()) Call(mb, "OnDisable");
-            foreach (var x in tree) { x.destroyed = true; foreach (var comp in x.comps.ToList()) KillComponent(comp); scene.Remove(x); }
+            // As in the engine, every OnDestroy runs while the objects and their components are still alive.
+            foreach (var mb in tree.SelectMany(x => x.comps.OfType<MonoBehaviour>()).Where(m => m.awoken && !m.destroyed).ToList()) Call(mb, "OnDestroy");
+            foreach (var x in tree) { x.destroyed = true; foreach (var comp in x.comps.ToList()) KillComponent(comp, false); scene.Remove(x); }
             g.transform.parentT?.children.Remove(g.transform);
             g.transform.parentT = null;
         }
 
-        static void KillComponent(Component c)
+        static void KillComponent(Component c, bool onDestroy = true)
         {
             if (c.destroyed) return;
             if (c is MonoBehaviour mb)
             {
-                if (mb.awoken) Call(mb, "OnDestroy");
+                if (mb.awoken && onDestroy) Call(mb, "OnDestroy");
                 StopCos(mb, x => true);
                 invokes.RemoveAll(i => i.mb == (object)mb);
                 behaviours.Remove(mb);

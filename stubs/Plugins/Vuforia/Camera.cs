@@ -22,6 +22,12 @@ public class QCARBehaviour : MonoBehaviour
     }
 
     void OnEnable() { TrackerManager.Instance.Refresh(); }
+    // A camera that stops sees nothing: its targets are lost, as the tracker reports when it stops.
+    void OnDisable()
+    {
+        foreach (TrackableBehaviour tb in TrackerManager.Instance.GetStateManager().GetTrackableBehaviours())
+            if (tb != null) tb.SetStatus(TrackableBehaviour.Status.NOT_FOUND);
+    }
     void Update() { TrackerManager.Instance.Refresh(); }
 }
 
