@@ -155,6 +155,11 @@ public class BundleToolTests
 		Assert.Equal(number, real);
 		Assert.True(parser.GetArgBool(name));
 
+		int word = Array.FindIndex(args, a => a.StartsWith("--") && Array.IndexOf(args, a) + 1 < args.Length && !float.TryParse(args[Array.IndexOf(args, a) + 1], out _));
+		Assert.True(word > 0, "the test host has a --argument with a word after it");
+		Assert.False(parser.GetArgInt(args[word].Substring(2), out number)); // not a number
+		Assert.False(parser.GetArgFloat(args[word].Substring(2), out real));
+
 		Assert.False(parser.HasArg("no-such-arg"));
 		Assert.Equal(-1, parser.FindArg("no-such-arg"));
 		Assert.False(parser.GetArgBool("no-such-arg"));

@@ -154,6 +154,7 @@ public class ProxyTests
 	public void EditorStandInsDoNothing()
 	{
 		World.Start();
+		using var service = new Service(); // the proxy's own player still queries
 		Material mat = new Material(Shader.Find("Diffuse"));
 		new GameObject("Editor").AddComponent<EditorRemoteTextureBehaviour>().LoadRemoteTexture(mat, null, "5001");
 		Host.RunFrames(3);

@@ -148,7 +148,13 @@ namespace QCARExt
 		private void UnpackThreadRunner(object args)
 		{
 			DecryptionThreadArgs threadArgs = args as DecryptionThreadArgs;
-			threadArgs.dstBytes = EvlaVik.BundleCryptography.UnpackAssetBundle (threadArgs.srcBytes);
+			// The engine's runtime logs an exception on a worker thread and ends only that thread
+			// (dstBytes stays null, so the load fails); .NET would end the process, hence the catch.
+			try {
+				threadArgs.dstBytes = EvlaVik.BundleCryptography.UnpackAssetBundle (threadArgs.srcBytes);
+			} catch (Exception e) {
+				Debug.LogError (e);
+			}
 		}
 		
 		public delegate void UnpackDataThreadFinishCallback(byte[] data);

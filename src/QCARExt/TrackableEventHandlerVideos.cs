@@ -61,7 +61,8 @@ namespace QCARExt
                 {
                     LoadVideo();
                 }
-                if (autoPlay)
+                // A video paused or stopped from outside stays so until it is resumed or found again.
+                if (autoPlay && !forcePauseVideo)
                 {
                     PlayVideo();
                 }
@@ -285,6 +286,7 @@ namespace QCARExt
             {
                 mVideoCurrentPosition = 0.0f;
                 video.VideoPlayer.Stop();
+                forcePauseVideo = true;
             }
         }
 
@@ -360,6 +362,7 @@ namespace QCARExt
             if (Config.EnableDebugLog())
                 Debug.Log("Trackable " + mTrackableBehaviour.TrackableName + " found");
 
+            forcePauseVideo = false;
             LoadVideo();
             mHasBeenFound = true;
 
