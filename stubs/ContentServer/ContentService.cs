@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using EvlaVik;
@@ -53,7 +54,7 @@ namespace ContentServer
 			{
 				TcpClient client;
 				try { client = await l.AcceptTcpClientAsync(); } catch { return; }
-				_ = Task.Run(() => Serve(client));
+				new Thread(() => Serve(client)) { IsBackground = true }.Start(); // its own thread: reads block
 			}
 		}
 
