@@ -26,6 +26,7 @@ public static class Program
 		Host.Reset();
 		Host.SetPaths(Path.GetFullPath(root), Path.GetFullPath(data));
 		Scenes.Build(scene);
+		Host.RunFrame(); // the scene's first frame (Awake, Start) runs before any command, as in the engine
 		Debug.Log("Player: scene " + scene + " loaded. " + Help);
 
 		var commands = new BlockingCollection<string>();

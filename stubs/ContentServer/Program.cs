@@ -1,8 +1,6 @@
-// Stand-in for the content web service: command line (serve a content folder, or pack a plain bundle).
+// Stand-in for the content web service: command line (serve a content folder on a loopback port).
 using System;
-using System.IO;
 using System.Threading;
-using EvlaVik;
 
 namespace ContentServer
 {
@@ -10,14 +8,9 @@ namespace ContentServer
 	{
 		public static int Main(string[] args)
 		{
-			if (args.Length == 3 && args[0] == "pack")
-			{
-				File.WriteAllBytes(args[2], BundleCryptography.PackAssetBundle(File.ReadAllBytes(args[1]), BundleVersion.Ver2_0_0));
-				return 0;
-			}
 			if (args.Length < 1 || !int.TryParse(args[0], out int port))
 			{
-				Console.Error.WriteLine("usage: ContentServer PORT [CONTENT_DIR]  |  ContentServer pack PLAIN_BUNDLE OUT.easyarbundle");
+				Console.Error.WriteLine("usage: ContentServer PORT [CONTENT_DIR]");
 				return 2;
 			}
 			var service = new ContentService(args.Length > 1 ? args[1] : ContentService.SampleDir);
