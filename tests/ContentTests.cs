@@ -65,7 +65,7 @@ public class ContentTests
 		Near(new Vector3(-0.1f, 0.1f, 0.1f * 360 / 640), video.transform.localScale);
 		Assert.Equal(1f, video.VideoPlayer.Volume);
 		Assert.True(video.renderer.enabled);
-		Camera.main.transform.position = new Vector3(0, 0, 1000);
+		TrackerHost.SetCameraPose(new Vector3(0, 0, 1000), Quaternion.identity);
 		Host.RunFrame();
 		Assert.Equal(0.75f, video.VideoPlayer.Volume, 3);
 
@@ -189,9 +189,17 @@ public class ContentTests
 		Near(new Vector3(0, 2 * Target("ModelTarget").transform.localScale.x, 0), camera.position);
 		Near(new Vector3(90, 0, 0), camera.rotation.eulerAngles);
 
+		// Found again: the camera moves from the fixed view to the tracked pose over 0.5 s.
+		TrackerHost.SetCameraPose(new Vector3(0, 0, -3), Quaternion.Euler(0, 30, 0));
 		Find("ModelTarget");
 		Assert.NotNull(camera.GetComponent<ARCameraTweenBehaviour>());
 		Assert.True(model != null && look.enabled);
+		Near(new Vector3(0, 2 * Target("ModelTarget").transform.localScale.x, 0), camera.position);
+		Host.RunFrames(8);
+		Assert.InRange(camera.position.z, -2.9f, -0.1f);
+		World.RunSeconds(0.5f);
+		Near(new Vector3(0, 0, -3), camera.position);
+		Near(new Vector3(0, 30, 0), camera.rotation.eulerAngles);
 	}
 
 	[Fact]

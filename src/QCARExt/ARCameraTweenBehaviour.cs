@@ -8,6 +8,7 @@ namespace QCARExt
 		
 		Quaternion lastRotation = new Quaternion();
 		Vector3 lastPosition = new Vector3();
+		float lastTime = 0f;
 		Hashtable tweenToFreePositionArgs = new Hashtable();
 		
 		// Use this for initialization
@@ -15,7 +16,17 @@ namespace QCARExt
 		
 		}
 
+		// After the tracker wrote this frame's pose: blends from the saved pose to it over 0.5 seconds,
+		// with the forward tween's easeInOutExpo.
 		void OnPreRender () {
+			if (!inTweenToRealPos)
+				return;
+			float p = Mathf.Clamp01 ((Time.time - lastTime) / 0.5f);
+			float ease = p <= 0f || p >= 1f ? p : p < 0.5f ? 0.5f * Mathf.Pow (2f, 20f * p - 10f) : 1f - 0.5f * Mathf.Pow (2f, -20f * p + 10f);
+			this.transform.localPosition = Vector3.Lerp (lastPosition, this.transform.localPosition, ease);
+			this.transform.localRotation = Quaternion.Slerp (lastRotation, this.transform.localRotation, ease);
+			if (p >= 1f)
+				inTweenToRealPos = false;
 		}
 		void Update()
 		{
@@ -44,6 +55,7 @@ namespace QCARExt
 			inTweenToRealPos = true;
 			lastRotation = this.transform.localRotation;
 			lastPosition = this.transform.localPosition;
+			lastTime = Time.time;
 		}
 	}
 }

@@ -50,6 +50,9 @@ namespace UnityEngine
             World.RunInvokes();
             World.ResumeCoroutines(false);
             foreach (var mb in World.behaviours.ToList()) if (World.Live(mb) && mb.started) World.Call(mb, "LateUpdate");
+            // Rendering: each enabled camera tells the scripts on its GameObject before it renders.
+            foreach (var cam in Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToList())
+                foreach (var mb in cam.gameObject.GetComponents<MonoBehaviour>()) if (World.Live(mb) && mb.started) World.Call(mb, "OnPreRender");
             BeforeGui?.Invoke();
             World.phase = World.Phase.Gui;
             foreach (var mb in World.behaviours.ToList()) if (World.Live(mb)) World.Call(mb, "OnGUI");

@@ -15,8 +15,13 @@ public class QCARBehaviour : MonoBehaviour
         }
     }
 
+    Vector3 mStartPosition;
+    Quaternion mStartRotation;
+
     void Start()
     {
+        mStartPosition = transform.localPosition;
+        mStartRotation = transform.localRotation;
         if (Object.FindObjectOfType<SetBGCameraLayerBehaviour>() == null)
             new GameObject("BackgroundCamera").AddComponent<SetBGCameraLayerBehaviour>();
     }
@@ -28,7 +33,18 @@ public class QCARBehaviour : MonoBehaviour
         foreach (TrackableBehaviour tb in TrackerManager.Instance.GetStateManager().GetTrackableBehaviours())
             if (tb != null) tb.SetStatus(TrackableBehaviour.Status.NOT_FOUND);
     }
-    void Update() { TrackerManager.Instance.Refresh(); }
+    // While a target is TRACKED the tracker writes the camera's local pose each frame (see TrackerHost.SetCameraPose).
+    void Update()
+    {
+        TrackerManager.Instance.Refresh();
+        foreach (TrackableBehaviour tb in TrackerManager.Instance.GetStateManager().GetTrackableBehaviours())
+            if (tb != null && tb.CurrentStatus == TrackableBehaviour.Status.TRACKED)
+            {
+                transform.localPosition = TrackerHost.CameraPosition ?? mStartPosition;
+                transform.localRotation = TrackerHost.CameraPosition.HasValue ? TrackerHost.CameraRotation : mStartRotation;
+                break;
+            }
+    }
 }
 
 // The video background camera that the AR camera creates beside itself.

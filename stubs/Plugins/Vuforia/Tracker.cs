@@ -47,6 +47,14 @@ public class TrackerManager
 // The host's control of the camera image: which targets the camera sees.
 public static class TrackerHost
 {
+    internal static Vector3? CameraPosition;
+    internal static Quaternion CameraRotation;
+    static TrackerHost() { Host.Resetting += () => CameraPosition = null; }
+
+    // Sets the AR camera's local pose that the tracker writes each frame while a target is TRACKED
+    // (until set: the pose the camera had when it started).
+    public static void SetCameraPose(Vector3 position, Quaternion rotation) { CameraPosition = position; CameraRotation = rotation; }
+
     // Marks the target seen (found) or not; while a camera runs, the behaviours of that target in active data sets
     // turn TRACKED or NOT_FOUND (EXTENDED_TRACKED once extended tracking started) and tell their handlers.
     // Returns how many of those behaviours are now in the asked state.
