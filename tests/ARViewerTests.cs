@@ -14,26 +14,12 @@ using Xunit;
 
 public class ARViewerTests
 {
-	// The "ar" scene's UIManager, its FSM event names and prefab templates, after its Start.
+	// The UIManager of the Player's "ar" scene, after the scene's first frame.
 	static UIManager Viewer()
 	{
-		GameObject ui = new GameObject("UIManager");
-		UIManager viewer = ui.AddComponent<UIManager>();
-		viewer.fsm = ui.AddComponent<PlayMakerFSM>();
-		viewer.codeCheckEvent = "CodeCheck";
-		viewer.codeWrongEvent = "CodeWrong";
-		viewer.videoTimeOutEvent = "VideoTimeOut";
-		viewer.backEvent = "Back";
-		viewer.SubmitEvent = "Submit";
-		GameObject loading = new GameObject("Loading");
-		loading.AddComponent<ARContentLoadingController>();
-		new GameObject("Spinner").AddComponent<MeshRenderer>().transform.parent = loading.transform;
-		loading.SetActive(false);
-		viewer.arContentLoaderPrefab = loading;
-		viewer.arEndShowPrefab = new GameObject("EndShow");
-		viewer.arEndShowPrefab.SetActive(false);
+		Scenes.BuildAR();
 		Host.RunFrame();
-		return viewer;
+		return UnityEngine.Object.FindObjectOfType<UIManager>();
 	}
 
 	// Stores scene ID for the sample app in the service's content: the sample scene, changed by CHANGE.
@@ -57,18 +43,6 @@ public class ARViewerTests
 
 	static List<string> Events(UIManager viewer) { return viewer.fsm.ReceivedEvents; }
 
-	// Runs frames until the condition holds, giving the service some milliseconds a frame to answer, so that
-	// an answer takes a few frames of game time however busy the machine.
-	internal static bool Until(Func<bool> condition, float seconds = 60)
-	{
-		for (float end = Time.time + seconds; !condition() && Time.time < end;)
-		{
-			Host.RunFrame();
-			System.Threading.Thread.Sleep(5);
-		}
-		return condition();
-	}
-
 	[Fact]
 	public void LoadDataSetsUpTheTargetsAndTheFirstFindAttachesThePlayingVideoThenTheEndShow()
 	{
@@ -82,7 +56,7 @@ public class ARViewerTests
 		Assert.True(World.RunUntil(() => PlayerPrefs.GetString(Config.LastLatitudePrefKey) == "31.25", 2));
 
 		viewer.SendMessage("LoadData", "70002");
-		Assert.True(Until(() => ImageTarget("VideoTarget") != null));
+		Assert.True(World.RunUntil(() => ImageTarget("VideoTarget") != null));
 		Transform target = ImageTarget("VideoTarget");
 		Assert.Contains("CodeCheck", Events(viewer));
 		Assert.NotNull(target.Find("loading"));
@@ -90,7 +64,7 @@ public class ARViewerTests
 		Assert.DoesNotContain(service.Content.Requests, r => r.Contains("v70001.mp4"));
 
 		TrackerHost.SetTargetStatus("VideoTarget", true);
-		Assert.True(Until(() => Events(viewer).Contains("ContentLoaded")));
+		Assert.True(World.RunUntil(() => Events(viewer).Contains("ContentLoaded")));
 		float readyAt = Time.time;
 		DynamicVideoPlaybackBehaviour video = target.GetComponentInChildren<DynamicVideoPlaybackBehaviour>();
 		Assert.Equal(LocalFileManager.Instance.ComposeVideoFileFullPath("v70001"), video.m_path);
@@ -154,7 +128,7 @@ public class ARViewerTests
 			UIManager first = Viewer();
 			first.SendMessage("LoadData", "70001");
 			TrackerHost.SetTargetStatus("VideoTarget", true);
-			Assert.True(Until(() => Events(first).Contains("ContentLoaded")));
+			Assert.True(World.RunUntil(() => Events(first).Contains("ContentLoaded")));
 			data = World.Data;
 		}
 
@@ -162,14 +136,14 @@ public class ARViewerTests
 		UIManager viewer = Viewer();
 		viewer.SendMessage("LoadData", "70001");
 		TrackerHost.SetTargetStatus("VideoTarget", true);
-		Assert.True(Until(() => Events(viewer).Contains("ContentLoaded")));
+		Assert.True(World.RunUntil(() => Events(viewer).Contains("ContentLoaded")));
 		Assert.Contains("CodeCheck", Events(viewer));
 		Assert.DoesNotContain("CodeWrong", Events(viewer));
 
 		World.Start();
 		viewer = Viewer();
 		viewer.SendMessage("LoadData", "70001");
-		Assert.True(Until(() => Events(viewer).Contains("CodeWrong")));
+		Assert.True(World.RunUntil(() => Events(viewer).Contains("CodeWrong")));
 		Assert.DoesNotContain("CodeCheck", Events(viewer));
 	}
 
@@ -187,7 +161,7 @@ public class ARViewerTests
 		UIManager viewer = Viewer();
 		float loadedAt = Time.time;
 		viewer.SendMessage("LoadData", "70001");
-		Assert.True(Until(() => ImageTarget("VideoTarget") != null));
+		Assert.True(World.RunUntil(() => ImageTarget("VideoTarget") != null));
 		string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
 		TcpListener silent = new TcpListener(IPAddress.Loopback, 0); // takes the request and never answers
 		silent.Start();
@@ -197,7 +171,7 @@ public class ARViewerTests
 			TrackerHost.SetTargetStatus("VideoTarget", true);
 			World.RunSeconds(loadedAt + viewer.downloadSpeedTestTime - 1 - Time.time);
 			Assert.DoesNotContain("VideoTimeOut", Events(viewer));
-			Assert.True(Until(() => Events(viewer).Contains("VideoTimeOut"), 2));
+			Assert.True(World.RunUntil(() => Events(viewer).Contains("VideoTimeOut"), 2));
 			Assert.DoesNotContain("ContentLoaded", Events(viewer));
 		}
 		finally
@@ -209,9 +183,9 @@ public class ARViewerTests
 		World.Start();
 		viewer = Viewer();
 		viewer.SendMessage("LoadData", "70003");
-		Assert.True(Until(() => ImageTarget("VideoTarget") != null));
+		Assert.True(World.RunUntil(() => ImageTarget("VideoTarget") != null));
 		TrackerHost.SetTargetStatus("VideoTarget", true);
-		Assert.True(Until(() => Events(viewer).Contains("CodeWrong")));
+		Assert.True(World.RunUntil(() => Events(viewer).Contains("CodeWrong")));
 		Assert.Contains(service.Content.Requests, r => r.Contains("missing70003.mp4"));
 		Assert.DoesNotContain("ContentLoaded", Events(viewer));
 		Assert.NotNull(ImageTarget("VideoTarget").Find("loading"));

@@ -1,5 +1,5 @@
-// The basketball game: the scene as the game's scene holds it (camera, basket trigger, wall, stand, the ball
-// template under the screen ball, the digit displays); no physics runs, so a test plays the collisions.
+// The basketball game on the Player's "basketball" scene (camera, basket trigger, wall, stand, the ball template
+// under the screen ball, the digit displays); no physics runs, so a test plays the collisions.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -15,81 +15,17 @@ public class BasketballTests
 		public GameObject Camera, Trigger, Wall, Stand;
 	}
 
+	// The Player's "basketball" scene after its first frame.
 	static Game Build()
 	{
-		var g = new Game();
-		g.Camera = new GameObject("Main Camera");
-		g.Camera.AddComponent<Camera>();
-		g.Camera.tag = "MainCamera";
-		g.Camera.transform.position = new Vector3(0, 1.5f, 0);
-
-		g.Ctrl = new GameObject("BasketBallCtrl").AddComponent<BasketBallCtrl>();
-		g.Ctrl.timeUI = Digits<RealTimeUI>("TimeUI", 4, out Transform[][] t);
-		g.Ctrl.timeUI.minute10 = t[0]; g.Ctrl.timeUI.minute1 = t[1]; g.Ctrl.timeUI.second10 = t[2]; g.Ctrl.timeUI.second1 = t[3];
-		g.Ctrl.curScoreUI = Score("CurScoreUI");
-		g.Ctrl.topScoreUI = Score("TopScoreUI");
-
-		g.Trigger = Collider("BasketTrigger", new Vector3(0, 3.05f, 7f));
-		g.Wall = Collider("Wall", new Vector3(0, 0, 10f));
-		g.Stand = Collider("BasketStand", new Vector3(0, 1.5f, 8f));
-
-		GameObject screenBall = new GameObject("ScreenBall");
-		g.Screen = screenBall.AddComponent<ScreenBallCtrl>();
-		g.Screen.anim = screenBall.AddComponent<Animator>();
-		GameObject ball = new GameObject("Basketball");
-		ball.AddComponent<Rigidbody>(); ball.AddComponent<BoxCollider>();
-		RealBallCtrl real = ball.AddComponent<RealBallCtrl>();
-		ball.SetActive(false);
-		ball.transform.parent = screenBall.transform;
-		real.m_BasketTrigger = g.Trigger;
-		real.shadow = Child(ball, "Shadow").transform;
-		Child(real.shadow.gameObject, "ShadowQuad").AddComponent<MeshRenderer>();
-		GameObject audio = Child(ball, "BallAudio");
-		audio.AddComponent<AudioSource>(); audio.AddComponent<AutoDestroy>();
-		audio.SetActive(false);
-		real.ballAudio = audio.transform;
-		real.ballShort = new AudioClip("ballShort"); real.ballLong = new AudioClip("ballLong");
-		real.ballInBasket = new AudioClip("ballInBasket"); real.basketShort = new AudioClip("basketShort");
-		real.basketLong = new AudioClip("basketLong");
-		g.Screen.ball = ball.transform;
+		Scenes.BuildBasketball();
 		Host.RunFrame();
-		return g;
-	}
-
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		return go;
-	}
-
-	static GameObject Collider(string name, Vector3 at)
-	{
-		GameObject go = new GameObject(name);
-		go.AddComponent<BoxCollider>();
-		go.transform.position = at;
-		return go;
-	}
-
-	static RealNumberUI Score(string name)
-	{
-		RealNumberUI ui = Digits<RealNumberUI>(name, 3, out Transform[][] d);
-		ui.number100 = d[0]; ui.number10 = d[1]; ui.number1 = d[2];
-		return ui;
-	}
-
-	static T Digits<T>(string name, int places, out Transform[][] glyphs) where T : Component
-	{
-		GameObject go = new GameObject(name);
-		go.AddComponent<PlayMakerFSM>();
-		glyphs = new Transform[places][];
-		for (int p = 0; p < places; p++)
+		return new Game
 		{
-			GameObject place = Child(go, "place" + p);
-			glyphs[p] = Enumerable.Range(0, 10).Select(d => Child(place, d.ToString()).transform).ToArray();
-			for (int d = 1; d < 10; d++) glyphs[p][d].gameObject.SetActive(false);   // saved showing 0
-		}
-		return go.AddComponent<T>();
+			Ctrl = Object.FindObjectOfType<BasketBallCtrl>(), Screen = Object.FindObjectOfType<ScreenBallCtrl>(),
+			Camera = GameObject.Find("Main Camera"), Trigger = GameObject.Find("BasketTrigger"),
+			Wall = GameObject.Find("Wall"), Stand = GameObject.Find("BasketStand"),
+		};
 	}
 
 	// The digits a display shows, one shown glyph a place.

@@ -41,7 +41,7 @@ public class SceneLoaderTests
 		Camera();
 		ARSceneLoader loader = NewLoader();
 		loader.StartCoroutine(loader.LoadForQuickViewWithUserDefinedImageTarget("2013001", "70001"));
-		Assert.True(ARViewerTests.Until(() => ARSceneManager.Instance.GetUserDefinedImageTarget("VideoTarget") != null
+		Assert.True(World.RunUntil(() => ARSceneManager.Instance.GetUserDefinedImageTarget("VideoTarget") != null
 			&& ARSceneManager.Instance.GetUserDefinedImageTarget("VideoTarget").GetComponentInChildren<DynamicVideoPlaybackBehaviour>() != null));
 		GameObject target = ARSceneManager.Instance.GetUserDefinedImageTarget("VideoTarget");
 		Assert.True(target.GetComponent<TrackableStatusHelperBehaviour>().IsUserDefined);
@@ -69,14 +69,14 @@ public class SceneLoaderTests
 		QCARDataSetConfig ready = null;
 		loader.OnDataSetReady += (sender, args) => ready = args.DataSetConfig;
 		loader.StartCoroutine(loader.LoadForQuickViewWithoutTracking("2013001", "70004"));
-		Assert.True(ARViewerTests.Until(() => Target("VideoTarget") != null));
+		Assert.True(World.RunUntil(() => Target("VideoTarget") != null));
 		Assert.Equal("sample70001", ready.dataSetInfo.Id);
 		World.RunSeconds(0.5f);
 		Assert.False(Requested(service, "second70004"));
 		Assert.False(Requested(service, "v70001.mp4")); // postponed
 
 		loader.StartPostponedDownload(ready, "VideoTarget");
-		Assert.True(ARViewerTests.Until(() => Target("VideoTarget").GetComponentInChildren<DynamicVideoPlaybackBehaviour>() != null));
+		Assert.True(World.RunUntil(() => Target("VideoTarget").GetComponentInChildren<DynamicVideoPlaybackBehaviour>() != null));
 		Assert.True(File.Exists(LocalFileManager.Instance.ComposeVideoFileFullPath("v70001")));
 		Assert.False(Requested(service, "m70001")); // still postponed
 	}
@@ -91,7 +91,7 @@ public class SceneLoaderTests
 		loader.OnSceneConfigParseFinish += (sender, args) => parsed = true;
 		loader.StartCoroutine(loader.Load("2013001", "70001"));
 		loader.Stop();
-		Assert.True(ARViewerTests.Until(() => Requested(service, "QueryScene")));
+		Assert.True(World.RunUntil(() => Requested(service, "QueryScene")));
 		World.RunSeconds(1);
 		Assert.False(parsed);
 		Assert.False(Requested(service, "sample70001.xml"));
@@ -168,7 +168,7 @@ public class SceneLoaderTests
 			SceneConfigParseFinishArgs finish = null;
 			loader.OnSceneConfigParseFinish += (sender, args) => finish = args;
 			loader.StartCoroutine(loader.Load("2013001", "70001"));
-			Assert.True(ARViewerTests.Until(() => finish != null));
+			Assert.True(World.RunUntil(() => finish != null));
 			Assert.True(finish.IsSuccess);
 			Assert.Equal(!used, finish.UseLocal);
 		}
@@ -186,7 +186,7 @@ public class SceneLoaderTests
 		Camera();
 		ARSceneLoader loader = NewLoader();
 		loader.StartCoroutine(loader.Load("2013001", "70001"));
-		Assert.True(ARViewerTests.Until(() => Target("ModelTarget") != null && Target("VideoTarget") != null));
+		Assert.True(World.RunUntil(() => Target("ModelTarget") != null && Target("VideoTarget") != null));
 		int firstFinds = 0;
 		Target("ModelTarget").GetComponent<LazyDownloadTrackableEventHandler>().OnTargetFirstFound += (sender, args) => firstFinds++;
 		World.RunSeconds(0.5f);
@@ -194,7 +194,7 @@ public class SceneLoaderTests
 		Assert.False(Requested(service, "v70001.mp4"));
 
 		TrackerHost.SetTargetStatus("ModelTarget", true);
-		Assert.True(ARViewerTests.Until(() => Requested(service, "m70001.easyarbundle")));
+		Assert.True(World.RunUntil(() => Requested(service, "m70001.easyarbundle")));
 		TrackerHost.SetTargetStatus("ModelTarget", false);
 		TrackerHost.SetTargetStatus("ModelTarget", true);
 		World.RunSeconds(0.5f);

@@ -15,20 +15,13 @@ using JavaLanguageManager = UnityEngine.JavaStandIns.LanguageManager;
 
 public class WidgetTests
 {
-	static LanguageManager Words()
+	// The Player's "widgets" scene; its remote proxies ask the content service stand-in, as the Player's do.
+	static Service Widgets()
 	{
-		LanguageManager m = new GameObject("LanguageManager").AddComponent<LanguageManager>();
-		m.word_ZH_Hans = Word(m, "word_ZH_Hans");
-		m.word_ZH_Hant = Word(m, "word_ZH_Hant");
-		m.word_EN = Word(m, "word_EN");
-		return m;
-	}
-
-	static GameObject Word(LanguageManager m, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = m.transform;
-		return go;
+		Service service = new Service();
+		World.Start();
+		Scenes.BuildWidgets();
+		return service;
 	}
 
 	static string[] Shown(LanguageManager m)
@@ -45,16 +38,15 @@ public class WidgetTests
 			CultureInfo.CurrentUICulture = new CultureInfo("zh-CN");
 			using Service service = new Service();
 			World.Start();
-			LanguageManager words = Words();
-			GameObject ui = new GameObject("UIManager");
-			UIManager manager = ui.AddComponent<UIManager>();
-			manager.fsm = ui.AddComponent<PlayMakerFSM>();
+			Scenes.BuildAR();
 			Host.RunFrame();
+			LanguageManager words = Object.FindObjectOfType<LanguageManager>();
+			GameObject ui = GameObject.Find("UIManager");
 			Assert.Equal(new[] { "word_ZH_Hans" }, Shown(words));
 			Assert.Equal("Mainland", PlayerPrefs.GetString("language"));
 
 			ui.SendMessage("LoadData", "70001");
-			Assert.True(World.RunUntil(() => service.Content.Requests.Any(r => r.Contains("QueryScene")), 5));
+			Assert.True(World.RunUntil(() => service.Content.Requests.Any(r => r.Contains("QueryScene"))));
 			Assert.Contains("location=Mainland", service.Content.Requests.First(r => r.Contains("QueryScene")));
 		}
 		finally { CultureInfo.CurrentUICulture = before; }
@@ -68,11 +60,12 @@ public class WidgetTests
 		JavaLanguageManager.Failing = true;
 		try
 		{
-			LanguageManager words = Words();
+			Scenes.BuildAR();
 			Host.RunFrame();
+			LanguageManager words = Object.FindObjectOfType<LanguageManager>();
 			Assert.Equal(new[] { "word_ZH_Hant" }, Shown(words));
 			Assert.Equal("TaiWan", PlayerPrefs.GetString("language"));
-			Assert.True(World.RunUntil(() => service.Content.Requests.Any(r => r.Contains("Bug")), 5));
+			Assert.True(World.RunUntil(() => service.Content.Requests.Any(r => r.Contains("Bug"))));
 		}
 		finally { JavaLanguageManager.Failing = false; }
 	}
@@ -80,12 +73,11 @@ public class WidgetTests
 	[Fact]
 	public void LanguageSelectionListsLocalizationsLanguagesAndSwitchesOnAChange()
 	{
-		World.Start();
-		GameObject go = new GameObject("Language");
-		UIPopupList popup = go.AddComponent<UIPopupList>();
+		using Service service = Widgets();
+		GameObject go = GameObject.Find("Language");
+		UIPopupList popup = go.GetComponent<UIPopupList>();
 		popup.items.Add("stale");
-		go.AddComponent<Localization>().languages = new[] { new TextAsset("English"), null, new TextAsset("Chinese") };
-		go.AddComponent<LanguageSelection>();
+		go.GetComponent<Localization>().languages = new[] { new TextAsset("English"), null, new TextAsset("Chinese") };
 		Host.RunFrame();
 		Assert.Equal(new List<string> { "English", "Chinese" }, popup.items);
 		Assert.Equal("English", popup.value);
@@ -96,9 +88,8 @@ public class WidgetTests
 	[Fact]
 	public void TheQRTextureDecodesBackToItsText()
 	{
-		World.Start();
-		QRTextureGenerator qr = new GameObject("QR").AddComponent<QRTextureGenerator>();
-		qr.tex = new Texture2D(256, 256);
+		using Service service = Widgets();
+		QRTextureGenerator qr = Object.FindObjectOfType<QRTextureGenerator>();
 		qr.GenTexture("http://example.com/scene?id=70001");
 
 		// Read as the screen shows it (texture rows run bottom-up), with a white quiet zone around.
@@ -117,15 +108,11 @@ public class WidgetTests
 	[Fact]
 	public void TheGifLoadsAndEachNewFrameReachesTheFsmAndDestroyReleasesTheTextures()
 	{
-		World.Start();
-		GameObject go = new GameObject("Gif");
-		go.SetActive(false);
-		zneGifAnimation gif = go.AddComponent<zneGifAnimation>();
-		go.AddComponent<GifAnimatorTextAssetLoaderV1>().gifAsset = new TextAsset("sample", File.ReadAllBytes(Path.Combine(ContentService.SampleDir, "sample.gif")));
-		PlayMakerFSM fsm = go.AddComponent<PlayMakerFSM>();
-		go.AddComponent<GifAnimatorMessageAdaptorV1>().fsm = fsm;
-		go.SetActive(true);
+		using Service service = Widgets();
 		Host.RunFrame();
+		GameObject go = GameObject.Find("Gif");
+		zneGifAnimation gif = go.GetComponent<zneGifAnimation>();
+		PlayMakerFSM fsm = go.GetComponent<PlayMakerFSM>();
 		zneGIF.Frame[] frames = gif.Clip._frames;
 		Assert.Equal(3, frames.Length);
 		Assert.All(frames, f => Assert.NotNull(f._texture));
@@ -156,14 +143,9 @@ public class WidgetTests
 	[Fact]
 	public void AKeyPressesAndReleasesItsButtonWhichHidesItsTargetButNotWhileAnInputHasFocus()
 	{
-		World.Start();
-		GameObject panel = new GameObject("Panel");
-		GameObject button = new GameObject("Button");
-		UIButtonActivate activate = button.AddComponent<UIButtonActivate>();
-		activate.target = panel;
-		activate.state = false;
-		button.AddComponent<UIButtonKeyBinding>().keyCode = KeyCode.Return;
-		PressRecorder recorder = button.AddComponent<PressRecorder>();
+		using Service service = Widgets();
+		GameObject panel = GameObject.Find("Panel");
+		PressRecorder recorder = GameObject.Find("ActivateButton").AddComponent<PressRecorder>();
 		try
 		{
 			UICamera.inputHasFocus = true;
@@ -185,21 +167,13 @@ public class WidgetTests
 		finally { UICamera.inputHasFocus = false; }
 	}
 
-	static TweenAlpha Fade(GameObject go, int group)
-	{
-		TweenAlpha t = go.AddComponent<TweenAlpha>();
-		t.from = 1f; t.to = 0f; t.tweenGroup = group;
-		t.enabled = false;
-		return t;
-	}
-
 	[Fact]
 	public void ThePanelFadesOutInAndResetsAndTheTweenerPlaysGroupOneOnly()
 	{
-		World.Start();
-		GameObject panel = new GameObject("Panel");
-		TweenAlpha alpha = Fade(panel, 0);
-		UIPanelFadeTween fade = panel.AddComponent<UIPanelFadeTween>();
+		using Service service = Widgets();
+		GameObject panel = GameObject.Find("Panel");
+		TweenAlpha alpha = panel.GetComponent<TweenAlpha>();
+		UIPanelFadeTween fade = panel.GetComponent<UIPanelFadeTween>();
 		fade.FadeOut();
 		World.RunSeconds(0.5f);
 		Assert.InRange(alpha.value, 0.4f, 0.6f);
@@ -217,9 +191,10 @@ public class WidgetTests
 		Assert.Equal(1f, alpha.value);
 		Assert.False(alpha.enabled);
 
-		GameObject tweened = new GameObject("Tweened");
-		TweenAlpha one = Fade(tweened, 1), other = Fade(tweened, 0);
-		tweened.AddComponent<DoTweenerScript>().Play();
+		GameObject tweened = GameObject.Find("Tweened");
+		TweenAlpha[] fades = tweened.GetComponents<TweenAlpha>();
+		TweenAlpha one = fades.Single(t => t.tweenGroup == 1), other = fades.Single(t => t.tweenGroup == 0);
+		tweened.GetComponent<DoTweenerScript>().Play();
 		World.RunSeconds(1.1f);
 		Assert.Equal(0f, one.value);
 		Assert.Equal(1f, other.value);
@@ -230,8 +205,9 @@ public class WidgetTests
 	public void TheRespawnerMakesOneCameraAndItsDestroyClearsTargetsDataSetsAndCameras()
 	{
 		World.Start();
-		ARCameraRespawner respawner = new GameObject("ARCameraRespawner").AddComponent<ARCameraRespawner>();
-		respawner.ARCameraPrefab = Resources.Load("ARCamera") as GameObject;
+		Scenes.BuildAR();
+		Host.RunFrame();   // the viewer makes the scene's camera
+		ARCameraRespawner respawner = Object.FindObjectOfType<ARCameraRespawner>();
 		respawner.RespawnARCamera();
 		respawner.RespawnARCamera();
 		Host.RunFrames(2);

@@ -22,18 +22,19 @@ public static class World
 		Host.SetPaths(Src, Data);
 	}
 
-	// Runs frames until the condition holds, for at most the given game seconds; returns the condition.
-	public static bool RunUntil(Func<bool> condition, float seconds = 10)
+	// Runs frames until the condition holds, for at most the given game seconds; returns the condition. Each frame
+	// gives the service some milliseconds to answer, so an answer takes a few frames however busy the machine.
+	public static bool RunUntil(Func<bool> condition, float seconds = 60, int sleep = 5)
 	{
 		for (float end = Time.time + seconds; !condition() && Time.time < end;)
 		{
 			Host.RunFrame();
-			System.Threading.Thread.Sleep(1); // lets the service answer within a frame or two of game time
+			System.Threading.Thread.Sleep(sleep);
 		}
 		return condition();
 	}
 
-	public static void RunSeconds(float seconds) { RunUntil(() => false, seconds); }
+	public static void RunSeconds(float seconds) { RunUntil(() => false, seconds, 1); }
 
 	static string FindSrc()
 	{
