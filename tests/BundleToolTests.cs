@@ -8,18 +8,8 @@ using Xunit;
 
 public class BundleToolTests
 {
-	// Runs the action with standard output (the engine's Debug and the service's log) captured.
-	static StringWriter log;
-	static string Logged(Action action)
-	{
-		TextWriter was = Console.Out;
-		Console.SetOut(log = new StringWriter());
-		try { action(); }
-		finally { Console.SetOut(was); }
-		return log.ToString();
-	}
 
-	static int LinesStarting(string start) { return log.ToString().Split('\n').Count(l => l.StartsWith(start)); }
+	static int LinesStarting(string start) { return World.Log.ToString().Split('\n').Count(l => l.StartsWith(start)); }
 
 	static byte[] PlainBundle(int objects)
 	{
@@ -51,7 +41,7 @@ public class BundleToolTests
 		File.WriteAllBytes(service.PathOf("files/bundles/plain.zip"), PlainBundle(2));
 		AssetBundle plain = null;
 		int calls = 0;
-		string log = Logged(() =>
+		string log = World.Logged(() =>
 		{
 			AsyncLoadEasyARBundle.LoadAsset("http://res.contentserver.example/files/bundles/plain.assetbundle", b => { plain = b; calls++; });
 			AsyncLoadEasyARBundle.LoadAsset("http://res.contentserver.example/files/bundles/plain.zip", b => calls++);
@@ -100,7 +90,7 @@ public class BundleToolTests
 		using var service = new Service();
 		string stored = service.PathOf("files/uploads/Ball.easyarbundle");
 		UnityEngine.Object[] selected = { new GameObject("Ball.prefab") };
-		string log = Logged(() =>
+		string log = World.Logged(() =>
 		{
 			BundleUploader.UpdateBundleStandalone(selected, 7, 3, "Gen_0", 2, "2013001", "Model", "Mainland", "ver1_0_0", "pkg");
 			Assert.True(World.RunUntil(() => File.Exists(stored), 60));
@@ -124,7 +114,7 @@ public class BundleToolTests
 		World.Start();
 		Host.SetPaths(ProjectWithBall(), null);
 		using var service = new Service();
-		string log = Logged(() =>
+		string log = World.Logged(() =>
 		{
 			BundleUploader.UpdateBundleStandalone(new UnityEngine.Object[0], 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 			BundleUploader.UpdateBundleAndroid(new UnityEngine.Object[] { new GameObject("Ball"), new GameObject("Ball") }, 0, 0, "None", 0, "2013001", "None", "None", "None", null);

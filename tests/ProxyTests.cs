@@ -7,15 +7,6 @@ using Xunit;
 
 public class ProxyTests
 {
-	static StringWriter log;
-	static void Capture(Action action)
-	{
-		TextWriter was = Console.Out;
-		Console.SetOut(log = new StringWriter());
-		try { action(); }
-		finally { Console.SetOut(was); }
-	}
-
 	// A quad with a RemoteTextureProxyV1, as a scene holds it; it starts loading at its first frame.
 	static Material TextureProxy(string imageId, string textureName = null)
 	{
@@ -76,15 +67,15 @@ public class ProxyTests
 		using var service = new Service();
 		Material mat = null;
 		RemoteVideoPlayerProxyV1 video = null;
-		Capture(() =>
+		string log = World.Logged(() =>
 		{
 			mat = TextureProxy("9999");
 			video = VideoProxy(null, 9998, 0);
-			World.RunUntil(() => log.ToString().Split('\n').Count(l => l.Contains("something wrong: 1")) == 2, 60);
+			World.RunUntil(() => World.Log.ToString().Split('\n').Count(l => l.Contains("something wrong: 1")) == 2, 60);
 			World.RunSeconds(1);
 		});
-		Assert.Contains("[Error] SelfDownloadRemoteTextureLoader: something wrong: 1", log.ToString());
-		Assert.Contains("[Error] SelfDownloadRemoteVideoPlayer: something wrong: 1", log.ToString());
+		Assert.Contains("[Error] SelfDownloadRemoteTextureLoader: something wrong: 1", log);
+		Assert.Contains("[Error] SelfDownloadRemoteVideoPlayer: something wrong: 1", log);
 		Assert.Null(mat.mainTexture);
 		Assert.False(video.RemoteVideo.IsDownloaded());
 		Assert.DoesNotContain(service.Content.Requests, r => r.Contains("/files/"));

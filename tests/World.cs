@@ -34,6 +34,18 @@ public static class World
 		return condition();
 	}
 
+	// Standard output (the engine's Debug and the service's log) while Logged runs its action.
+	public static StringWriter Log;
+
+	public static string Logged(Action action)
+	{
+		TextWriter was = Console.Out;
+		Console.SetOut(Log = new StringWriter());
+		try { action(); }
+		finally { Console.SetOut(was); }
+		return Log.ToString();
+	}
+
 	public static void RunSeconds(float seconds) { RunUntil(() => false, seconds, 1); }
 
 	static string FindSrc()
