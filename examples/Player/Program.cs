@@ -64,7 +64,6 @@ public static class Program
 			case "wait": return Time.time + float.Parse(w[1], CultureInfo.InvariantCulture);
 			case "send":
 				GameObject go = Find(w[1]);
-				if (go == null) { Debug.LogError("Player: no object " + w[1]); break; }
 				if (w.Length > 3) go.SendMessage(w[2], string.Join(" ", w.Skip(3))); else go.SendMessage(w[2]);
 				break;
 			case "content": ShowContent(Find(string.Join(" ", w.Skip(1)))); break;
@@ -88,25 +87,27 @@ public static class Program
 				else BundleUploader.UpdateBundleStandalone(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				break;
 			// No physics runs: the host plays a collision (or a trigger entered from above) on the newest object of that name.
-			case "hit": Newest(w[1]).SendMessage("OnCollisionEnter", new Collision(Newest(w[2]).GetComponent<Collider>())); break;
+			case "hit": Find(w[1]).SendMessage("OnCollisionEnter", new Collision(Find(w[2]).GetComponent<Collider>())); break;
 			case "trigger":
-				GameObject other = Newest(w[2]), mover = Newest(w[1]);
+				GameObject other = Find(w[2]), mover = Find(w[1]);
 				mover.transform.position = other.transform.position + Vector3.up * 0.5f;
 				mover.SendMessage("OnTriggerEnter", other.GetComponent<Collider>());
 				break;
-			case "move": Newest(string.Join(" ", w.Skip(1).Take(w.Length - 4))).transform.position = new Vector3(P(w[^3]), P(w[^2]), P(w[^1])); break;
-			case "show": Show(Newest(w[1])); break;
-			case "pick": Newest(w[1]).GetComponent<UIPopupList>().value = string.Join(" ", w.Skip(2)); break;
+			case "move": Find(string.Join(" ", w.Skip(1).Take(w.Length - 4))).transform.position = new Vector3(P(w[^3]), P(w[^2]), P(w[^1])); break;
+			case "show": Show(Find(w[1])); break;
+			case "pick": Find(w[1]).GetComponent<UIPopupList>().value = string.Join(" ", w.Skip(2)); break;
 			case "quit": Host.QuitRequested = true; break;
 			default: Console.WriteLine(Help); break;
 		}
 		return resumeAt;
 	}
 
-	// An object by name or path, or else the first whose name ends with it (target objects have spaces in their names).
+	// The newest active object of that name (a clone, such as a shot ball), else one by path, else the first whose
+	// name ends with it (target objects have spaces in their names).
 	static GameObject Find(string name)
 	{
-		return GameObject.Find(name) ?? Host.AllObjects().FirstOrDefault(o => o.name.EndsWith(name)) ?? throw new ArgumentException("no object " + name);
+		return Host.AllObjects().LastOrDefault(o => o.name == name && o.activeInHierarchy) ?? GameObject.Find(name)
+			?? Host.AllObjects().FirstOrDefault(o => o.name.EndsWith(name)) ?? throw new ArgumentException("no object " + name);
 	}
 
 	// What content on a target shows: the pose, the renderers, a video's state and volume.
@@ -123,12 +124,6 @@ public static class Program
 
 	static float P(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-	static GameObject Newest(string name)
-	{
-		GameObject go = Host.AllObjects().LastOrDefault(o => o.name == name && o.activeInHierarchy) ?? GameObject.Find(name);
-		if (go == null) throw new ArgumentException("no object " + name);
-		return go;
-	}
 
 	// An object's state for the host's eye: place, motion, sound, animator triggers and shown digits.
 	static void Show(GameObject go)

@@ -31,7 +31,7 @@ namespace QCARExt
 				info.Url = dict["url"] as string;
 				info.Md5 = dict["md5"] as string;
 				info.TimeStamp = dict["timeStamp"] as string;
-				if (info.Id == null || !IsPlainName(info.Id) || info.Url == null || info.Md5 == null || info.TimeStamp == null)
+				if (info.Id == null || !Utils.IsPlainName(info.Id) || info.Url == null || info.Md5 == null || info.TimeStamp == null)
 					return null;
 				
 				info.Ext = Path.GetExtension(info.Url);
@@ -43,13 +43,6 @@ namespace QCARExt
 				if (Config.EnableDebugError()) Debug.LogError(e);
 				return null;
 			}
-		}
-		
-		private static bool IsPlainName(string name)
-		{
-			return name.Length > 0 && name != "." && name != ".."
-				&& name == Path.GetFileName(name)
-				&& name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
 		}
 		
 		public static string ComposePrefKey(string id)

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using QCARExt.MiniJSON;
 using UnityEngine;
 
@@ -37,7 +36,7 @@ namespace QCARExt
 				info.Url = dict["url"] as string;
 				info.Md5 = dict["md5"] as string;
 				info.TimeStamp = dict["timeStamp"] as string;
-				if (info.Id == null || !IsPlainName(info.Id) || info.Url == null || info.Md5 == null || info.TimeStamp == null)
+				if (info.Id == null || !Utils.IsPlainName(info.Id) || info.Url == null || info.Md5 == null || info.TimeStamp == null)
 					return null;
 				
 				info.Priority = dict.Contains("priority") ? int.Parse(dict["priority"] as string) : 0;
@@ -53,13 +52,6 @@ namespace QCARExt
 				if (Config.EnableDebugError()) Debug.LogError(e);
 				return null;
 			}
-		}
-		
-		private static bool IsPlainName(string name)
-		{
-			return name.Length > 0 && name != "." && name != ".."
-				&& name == Path.GetFileName(name)
-				&& name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
 		}
 		
 		private static Color ParseColor(string hex)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using UnityEngine;
 using EvlaVik;
@@ -64,6 +65,17 @@ namespace QCARExt
 		public static List<object> Vector3ToList(Vector3 v)
 		{
 			return new List<object> { v.x.ToString(CultureInfo.InvariantCulture), v.y.ToString(CultureInfo.InvariantCulture), v.z.ToString(CultureInfo.InvariantCulture) };
+		}
+
+		/// <summary>
+		/// An id becomes a folder name and part of a pref key, so it must be one plain path segment, as
+		/// RemoteImageInfo checks its own.
+		/// </summary>
+		public static bool IsPlainName(string name)
+		{
+			return name.Length > 0 && name != "." && name != ".."
+				&& name == Path.GetFileName(name)
+				&& name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
 		}
 
 		private static float ToFloat(object value)
