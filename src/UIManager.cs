@@ -89,9 +89,8 @@ public class UIManager : MonoBehaviour {
             }
         }
 		
-		// GetKey is true on every frame the key is held, so the back event or quit can be raised
-		// several times per press.
-		if (Input.GetKey(KeyCode.Escape))
+		// GetKeyDown is true only on the frame the key is pressed: one back event or quit a press.
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			// With a live AR camera Escape goes back through the state machine; with no camera it
 			// quits the app.
@@ -377,11 +376,12 @@ public class UIManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// While a video is still loading, imageTarget may not be set yet, so video control is skipped.
+    /// While a video is still loading, or after a failed load, imageTarget may not be set, so video
+    /// control is skipped.
     /// </summary>
     public void HideTarget()
     {
-        if (!isVideoLoading)
+        if (!isVideoLoading && imageTarget != null)
         {
             imageTarget.GetComponent<TrackableEventHandlerVideos>().StopAndHideVideo();
         }
@@ -389,7 +389,7 @@ public class UIManager : MonoBehaviour {
 
     public void ShowTarget()
     {
-        if (!isVideoLoading)
+        if (!isVideoLoading && imageTarget != null)
         {
             imageTarget.GetComponent<TrackableEventHandlerVideos>().ResumeAndShowVideo();
         }

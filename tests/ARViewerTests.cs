@@ -57,6 +57,10 @@ public class ARViewerTests
 
 		viewer.SendMessage("LoadData", "70002");
 		Assert.True(World.RunUntil(() => ImageTarget("VideoTarget") != null));
+		World.RunSeconds(0.5f);
+		viewer.SendMessage("LoadData", "70002"); // again: the first loader's handlers stay on the caches
+		Host.RunFrame();
+		Assert.True(World.RunUntil(() => ImageTarget("VideoTarget") != null));
 		Transform target = ImageTarget("VideoTarget");
 		Assert.Contains("CodeCheck", Events(viewer));
 		Assert.NotNull(target.Find("loading"));
@@ -64,7 +68,8 @@ public class ARViewerTests
 		Assert.DoesNotContain(service.Content.Requests, r => r.Contains("v70001.mp4"));
 
 		TrackerHost.SetTargetStatus("VideoTarget", true);
-		Assert.True(World.RunUntil(() => Events(viewer).Contains("ContentLoaded")));
+		string log = World.Logged(() => Assert.True(World.RunUntil(() => Events(viewer).Contains("ContentLoaded"))));
+		Assert.Single(log.Split('\n'), l => l.Contains("Download Video File success"));
 		float readyAt = Time.time;
 		DynamicVideoPlaybackBehaviour video = target.GetComponentInChildren<DynamicVideoPlaybackBehaviour>();
 		Assert.Equal(LocalFileManager.Instance.ComposeVideoFileFullPath("v70001"), video.m_path);
@@ -84,9 +89,10 @@ public class ARViewerTests
 	{
 		World.Start();
 		UIManager viewer = Viewer();
-		Host.PressKey(KeyCode.Escape);
-		Host.RunFrames(2);
-		Assert.Contains("Back", Events(viewer));
+		Host.HoldKey(KeyCode.Escape);
+		Host.RunFrames(3);
+		Host.ReleaseKey(KeyCode.Escape);
+		Assert.Single(Events(viewer), e => e == "Back"); // once a press, however long it is held
 		Assert.False(Host.QuitRequested);
 
 		viewer.HideCamera();
@@ -189,5 +195,8 @@ public class ARViewerTests
 		Assert.Contains(service.Content.Requests, r => r.Contains("missing70003.mp4"));
 		Assert.DoesNotContain("ContentLoaded", Events(viewer));
 		Assert.NotNull(ImageTarget("VideoTarget").Find("loading"));
+		// Later finds still reach the targets' other handlers: the model's postponed download starts.
+		TrackerHost.SetTargetStatus("ModelTarget", true);
+		Assert.True(World.RunUntil(() => service.Content.Requests.Any(r => r.Contains("m70001"))));
 	}
 }

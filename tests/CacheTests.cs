@@ -99,6 +99,16 @@ public class CacheTests
 			Assert.False(cache.IsRecordExist());
 		}
 		Assert.True(File.Exists(video));
+
+		// With the service gone each refresh fails and stores no record, a video's neither.
+		s.Content.Stop();
+		foreach (var (cache, info, file) in caches.Append((LocalCacheManager.Instance.GetLocalCacheVideo("v1"), RemoteARObjectInfo_Video.Parse(Info("v1", Res + "videos/v70001.mp4", "")), video)))
+		{
+			Func<bool> done = Finished(cache, out _);
+			cache.Refresh(info, true, false, true);
+			Assert.True(World.RunUntil(done, 60), file);
+			Assert.False(cache.IsRecordExist(), file);
+		}
 	}
 
 	[Fact]

@@ -61,6 +61,7 @@ public class ContentTests
 		LoadScene(s);
 		Find("VideoTarget");
 		DynamicVideoPlaybackBehaviour video = PlayingVideo();
+		Assert.True(Target("VideoTarget").GetComponent<TrackableStatusHelperBehaviour>().IsARContentActivated);
 		// Sized from the video (640x360) at a tenth, mirrored; full volume next to the camera.
 		Near(new Vector3(-0.1f, 0.1f, 0.1f * 360 / 640), video.transform.localScale);
 		Assert.Equal(1f, video.VideoPlayer.Volume);
@@ -99,6 +100,8 @@ public class ContentTests
 		Assert.DoesNotContain("VideoEnd", fsm.ReceivedEvents);
 		Assert.True(World.RunUntil(() => fsm.ReceivedEvents.Contains("VideoEnd"), DynamicVideoPlayerHelper.Length));
 		Assert.Equal(State.REACHED_END, player.CurrentState);
+		Host.RunFrames(3);
+		Assert.Single(fsm.ReceivedEvents, e => e == "VideoEnd"); // once an end
 	}
 
 	[Fact]
@@ -130,15 +133,17 @@ public class ContentTests
 		handler.ResumeAndShowVideo();
 		Assert.Equal(0f, video.VideoPlayer.GetCurrentPosition());
 
-		// On a user-defined target the video is sized again at half and turned; a missing file does not load.
+		// On a user-defined target a type-1 transparent video (twice as tall) is sized again at half and turned;
+		// a missing file does not load.
 		Target("VideoTarget").GetComponent<TrackableStatusHelperBehaviour>().IsUserDefined = true;
+		handler.Transparent = 1;
 		string other = Path.Combine(World.Data, "other.mp4");
 		File.WriteAllText(other, "video");
 		handler.SwitchVideo(other);
 		Assert.Equal(other, video.m_path);
 		Host.RunFrames(2);
 		Assert.Equal(State.PLAYING, video.CurrentState);
-		Near(new Vector3(-0.05f, 0.05f, 0.05f * 360 / 640), video.transform.localScale);
+		Near(new Vector3(-0.05f, 0.05f, 0.05f * 360 / 640 * 2), video.transform.localScale);
 		Near(new Vector3(0, 270, 0), video.transform.localRotation.eulerAngles);
 		handler.SwitchVideo(Path.Combine(World.Data, "none.mp4"));
 		Host.RunFrame();
@@ -157,10 +162,22 @@ public class ContentTests
 		Near(new Vector3(2, 2, 2), model.localScale);
 		Near(new Vector3(0, 90, 0), model.localRotation.eulerAngles);
 		Renderer look = model.gameObject.AddComponent<MeshRenderer>();
+		TrackableStatusHelperBehaviour helper = Target("ModelTarget").GetComponent<TrackableStatusHelperBehaviour>();
+		// Lost and found again at once, as tracking jitter does, while another target comes and goes: the model
+		// stays shown and active, and its target the tracked one.
+		TrackerHost.SetTargetStatus("VideoTarget", true);
+		TrackerHost.SetTargetStatus("ModelTarget", false);
+		TrackerHost.SetTargetStatus("ModelTarget", true);
+		TrackerHost.SetTargetStatus("VideoTarget", false);
+		Host.RunFrames(3);
+		Assert.True(look.enabled && helper.IsARContentActivated);
+		Assert.Same(Target("ModelTarget"), ARSceneManager.Instance.ImageTargetInTracking);
 
+		Find("ModelTarget", false); // and found, then lost at once: it ends hidden and inactive
+		Find("ModelTarget");
 		Find("ModelTarget", false);
 		Host.RunFrames(2);
-		Assert.False(look.enabled);
+		Assert.False(look.enabled || helper.IsARContentActivated);
 		World.RunSeconds(4.5f);
 		Assert.True(model != null);
 		World.RunSeconds(1);

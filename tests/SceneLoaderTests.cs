@@ -49,6 +49,13 @@ public class SceneLoaderTests
 			target.GetComponentInChildren<DynamicVideoPlaybackBehaviour>().m_path);
 		Assert.False(Requested(service, "sample70001.xml")); // no data set download for a user-defined target
 		Assert.False(Requested(service, "m70001")); // the first target only
+
+		// Unloading another data set leaves the user-defined target active.
+		ARSceneLoader other = NewLoader();
+		other.StartCoroutine(other.Load("2013001", "70001"));
+		Assert.True(World.RunUntil(() => Target("VideoTarget") != null));
+		Assert.True(ARSceneManager.Instance.UnloadDataSet("sample70001"));
+		Assert.True(target.activeSelf);
 	}
 
 	[Fact]

@@ -223,11 +223,12 @@ namespace QCARExt
             if (localCache.IsObsolete(info))
             {
                 // The handler is attached after Refresh. If Refresh can finish synchronously, the
-                // finish event is missed. A new handler is added on every call, so repeated calls
-                // on the same cache raise events more than once.
+                // finish event is missed. A new handler is added on every call and stays on the
+                // cache; once this loader is destroyed, it and the others below do nothing.
                 localCache.Refresh(info, true, false, now);
                 localCache.OnRefreshFinished += (sender, args) =>
                 {
+                    if (this == null) return;
                     if (args.DownloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
                     {
                         if (Config.EnableDebugLog())
@@ -323,6 +324,7 @@ namespace QCARExt
                 localCache.Refresh(videoInfo, true, false, now);
                 localCache.OnRefreshFinished += (sender, args) =>
                 {
+                    if (this == null) return;
                     if (args.DownloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
                     {
                         if (Config.EnableDebugLog())
@@ -355,6 +357,7 @@ namespace QCARExt
                 // the right target.
                 localCache.OnRefreshProgress += (sender, args) =>
                 {
+                    if (this == null) return;
                     if (OnDownloadProgress != null)
                     {
                         OnDownloadProgress(this, new DownloadProgressArgs(this, dataSetConfig, targetName,
@@ -436,6 +439,7 @@ namespace QCARExt
                 localCache.Refresh(modelInfo, true, false, now);
                 localCache.OnRefreshFinished += (sender, args) =>
                 {
+                    if (this == null) return;
                     if (args.DownloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
                     {
                         if (Config.EnableDebugLog())
@@ -468,6 +472,7 @@ namespace QCARExt
 
                 localCache.OnRefreshProgress += (sender, args) =>
                 {
+                    if (this == null) return;
                     if (OnDownloadProgress != null)
                     {
                         OnDownloadProgress(this, new DownloadProgressArgs(this, dataSetConfig,

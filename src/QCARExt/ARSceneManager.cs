@@ -223,10 +223,11 @@ namespace QCARExt
 			
 			// destroy all trackable behavior for targets in trackable
 			List<TrackableBehaviour> needDestory = new List<TrackableBehaviour>();
-			// Every trackable behaviour in the scene is hidden, not only those of this dataset,
-			// and the list is copied first because destroying behaviours changes the collection
-			// being enumerated.
+			// Only this dataset's trackable behaviours are hidden, and the list is copied first
+			// because destroying behaviours changes the collection being enumerated.
 			foreach (TrackableBehaviour tb in stateManager.GetTrackableBehaviours()) {
+				if (!dataSet.Contains(tb.Trackable))
+					continue;
 				needDestory.Add(tb);
 				tb.gameObject.SetActive(false);
 			}			

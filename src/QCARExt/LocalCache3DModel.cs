@@ -100,7 +100,10 @@ namespace QCARExt
 				OnRefreshFinished(this, new LocalCacheRefreshFinishedEventArgs(downloadResult));
 			}
 			
-			RemoteARObjectInfo_3DModel.Save(modelInfo);
+			if (downloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
+			{
+				RemoteARObjectInfo_3DModel.Save(modelInfo);
+			}
 			isRefreshing = false;
 		}
 

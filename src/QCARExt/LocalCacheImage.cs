@@ -93,13 +93,12 @@ namespace QCARExt
 			if (downloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
 				downloadCompleted = true;
 
-			// The record is saved after listeners run, whatever the result code, so a failed
-			// download still stores the new timestamp.
 			if (OnRefreshFinished != null)
 				OnRefreshFinished(this, new LocalCacheRefreshFinishedEventArgs(downloadResult));
 			
 			// Save to PlayerPrefs
-			RemoteImageInfo.Save(imageInfo);
+			if (downloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
+				RemoteImageInfo.Save(imageInfo);
 			
 
 			isRefreshing = false;

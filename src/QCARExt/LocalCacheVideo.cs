@@ -92,12 +92,12 @@ namespace QCARExt
 			if (downloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
 				downloadCompleted = true;
 
-			// Listeners run before the record is saved, and the save happens for any result code.
 			if (OnRefreshFinished != null)
 				OnRefreshFinished(this, new LocalCacheRefreshFinishedEventArgs(downloadResult));
 			
 			// Save to PlayerPrefs
-			RemoteARObjectInfo_Video.Save(videoInfo);
+			if (downloadResult.errorCode == RemoteFileDownloadWorker.DownloadErrorCode.OK)
+				RemoteARObjectInfo_Video.Save(videoInfo);
 			
 
 			isRefreshing = false;

@@ -67,7 +67,7 @@ namespace QCARExt
 
         /// <summary>
         /// The activated state is cleared at once. The renderers, colliders and lights are hidden
-        /// two frames later, so a quick re-find can race with this coroutine.
+        /// two frames later, unless the target has been found again by then.
         /// </summary>
         IEnumerator DeactivateARContent()
         {
@@ -79,6 +79,8 @@ namespace QCARExt
 
             yield return 0;
             yield return 0;
+            if (IsInTracking())
+                yield break;
 
             // Disable rendering:
             Renderer[] rendererComponents = GetComponentsInChildren<Renderer>();
@@ -120,12 +122,12 @@ namespace QCARExt
             }
 
             // The scene manager is told first. The helper flag is raised only after two frames, so
-            // OnARContentActivated fires after the content is visible.
+            // OnARContentActivated fires after the content is visible, unless the target is lost by then.
             ARSceneManager.Instance.ImageTargetWithARContentActivated = gameObject;
 
             yield return 0;
             yield return 0;
-            if (GetComponent<TrackableStatusHelperBehaviour>() != null)
+            if (IsInTracking() && GetComponent<TrackableStatusHelperBehaviour>() != null)
             {
                 GetComponent<TrackableStatusHelperBehaviour>().IsARContentActivated = true;
             }

@@ -27,6 +27,7 @@ namespace QCARExt
         private float mCurrentVolume;
         private int loop;
         private bool forcePauseVideo;
+        private bool videoEndBroadcast;
         public bool autoScale = true;
         public bool autoPlay = true;
         public int MaxLoopCount = 1;
@@ -72,6 +73,7 @@ namespace QCARExt
             {
                 if (video.CurrentState == DynamicVideoPlayerHelper.MediaState.PLAYING)
                 {
+                    videoEndBroadcast = false;
                     distanceToCamera = Vector3.Distance(Camera.main.transform.position, transform.root.position);
                     // Volume falls linearly from 1 to 0.5 as the distance goes from 0 to 2000
                     // units. For example, 1000 units gives 1 - 0.5*0.5 = 0.75.
@@ -108,7 +110,7 @@ namespace QCARExt
                             if (gameObject.GetComponent<TrackableStatusHelperBehaviour>().IsUserDefined)
                             {
                                 Vector3 localScale = video.gameObject.transform.localScale;
-                                video.gameObject.transform.localScale = new Vector3(localScale.x * 0.5f, localScale.y * 0.5f, localScale.z * 0.5f * scaleunit);
+                                video.gameObject.transform.localScale = new Vector3(localScale.x * 0.5f, localScale.y * 0.5f, localScale.z * 0.5f);
                                 video.gameObject.transform.localRotation = Quaternion.Euler(new Vector3(0f, -90f, 0f));
                             }
                             WaitToSetVideoScale = false;
@@ -125,12 +127,12 @@ namespace QCARExt
                         video.VideoPlayer.Play(false, 0f);
                         loop++;
                     }
-                    else if (RedirectUrl != null && RedirectUrl != string.Empty)
+                    else if (RedirectUrl != null && RedirectUrl != string.Empty && !videoEndBroadcast)
                     {
                         // With no RedirectUrl the video just stays at its end. Otherwise this
-                        // event is broadcast every frame for as long as the REACHED_END state
-                        // lasts.
+                        // event is broadcast once each time the video reaches its end.
                         PlayMakerFSM.BroadcastEvent("VideoEnd");
+                        videoEndBroadcast = true;
                     }
                 }
             }

@@ -47,8 +47,7 @@ namespace QCARExt
                 return isARContentActivated;
             }
             // Activation is ignored until content is loaded, and it fires only on a false-to-true
-            // change. Any other set, including a repeated true, leaves the flag false. A repeated
-            // true while active clears it without raising the deactivation event.
+            // change. A repeated value changes nothing.
             set
             {
                 // If target ARContent is loaded and target is now showing the AR content activate event listeners
@@ -63,10 +62,6 @@ namespace QCARExt
                     isARContentActivated = false;
                     if (OnARContentdDisactivated != null)
                         OnARContentdDisactivated(gameObject);
-                }
-                else
-                {
-                    isARContentActivated = false;
                 }
             }
         }
@@ -90,8 +85,8 @@ namespace QCARExt
                                         TrackableBehaviour.Status previousStatus,
                                         TrackableBehaviour.Status newStatus)
         {
-            // Each state change overwrites the global ImageTargetInTracking. A loss sets it to
-            // null even when another target is still tracked.
+            // A find sets the global ImageTargetInTracking; a loss clears it only while it names
+            // this target.
             if (newStatus == TrackableBehaviour.Status.DETECTED ||
                 newStatus == TrackableBehaviour.Status.TRACKED ||
                 newStatus == TrackableBehaviour.Status.EXTENDED_TRACKED)
@@ -104,7 +99,8 @@ namespace QCARExt
             else
             {
                 IsInTracking = false;
-                ARSceneManager.Instance.ImageTargetInTracking = null;
+                if (ARSceneManager.Instance.ImageTargetInTracking == gameObject)
+                    ARSceneManager.Instance.ImageTargetInTracking = null;
                 if (OnLost != null)
                     OnLost(gameObject);
             }
