@@ -9,11 +9,12 @@ using System.Linq;
 using System.Threading;
 using EvlaVik;
 using QCARExt;
+using SkiaSharp;
 using UnityEngine;
 
 public static class Program
 {
-	const string Help = "commands: run N | wait SECONDS | send OBJECT METHOD [ARG] | find TARGET | lose TARGET | click LABEL | type INDEX TEXT | key KEYCODE | swipe X1 Y1 X2 Y2 | hit OBJECT COLLIDER | trigger OBJECT COLLIDER | move OBJECT X Y Z | pick POPUP ITEM | show OBJECT | content OBJECT | list | gui | pack IN OUT [1|2] | upload ASSET standalone|ios|android | quit";
+	const string Help = "commands: run N | wait SECONDS | send OBJECT METHOD [ARG] | find TARGET | lose TARGET | click LABEL | type INDEX TEXT | key KEYCODE | swipe X1 Y1 X2 Y2 | hit OBJECT COLLIDER | trigger OBJECT COLLIDER | move OBJECT X Y Z | pick POPUP ITEM | show OBJECT | content OBJECT | list | gui | save OBJECT FILE | pack IN OUT [1|2] | upload ASSET standalone|ios|android | load URL | quit";
 
 	public static int Main(string[] args)
 	{
@@ -75,6 +76,7 @@ public static class Program
 			case "swipe": Host.Swipe(new Vector2(P(w[1]), P(w[2])), new Vector2(P(w[3]), P(w[4]))); break;
 			case "list": foreach (GameObject o in Host.AllObjects()) Console.WriteLine(PathOf(o.transform) + (o.activeInHierarchy ? "" : " (inactive)")); break;
 			case "gui": foreach (var c in Host.GuiControls) Console.WriteLine(c); break;
+			case "save": Save(Find(w[1]).renderer?.sharedMaterial?.mainTexture as Texture2D ?? throw new ArgumentException(w[1] + " shows no texture"), w[2]); break;
 			case "pack":
 				BundleVersion version = w.Length > 3 && w[3] == "1" ? BundleVersion.Ver1_0_0 : BundleVersion.Ver2_0_0;
 				File.WriteAllBytes(w[2], BundleCryptography.PackAssetBundle(File.ReadAllBytes(w[1]), version));
@@ -86,6 +88,7 @@ public static class Program
 				else if (w[2] == "android") BundleUploader.UpdateBundleAndroid(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				else BundleUploader.UpdateBundleStandalone(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				break;
+			case "load": AsyncLoadEasyARBundle.LoadAsset(w[1], bundle => Debug.Log("Player: " + w[1] + " holds " + string.Join(", ", bundle.LoadAll().Select(o => o.name)))); break;
 			// No physics runs: the host plays a collision (or a trigger entered from above) on the newest object of that name.
 			case "hit": Find(w[1]).SendMessage("OnCollisionEnter", new Collision(Find(w[2]).GetComponent<Collider>())); break;
 			case "trigger":
@@ -139,6 +142,22 @@ public static class Program
 		string shown = string.Concat(go.transform.Cast<Transform>().Where(place => place.childCount == 10).Select(place => string.Concat(place.Cast<Transform>().Where(g => g.gameObject.activeSelf).Select(g => g.name))));
 		if (shown.Length > 0) s += " shows " + shown;
 		Console.WriteLine(s);
+	}
+
+	// A texture as a PNG, top row first (the texture's rows run from the bottom up).
+	static void Save(Texture2D tex, string file)
+	{
+		Color32[] px = tex.GetPixels32();
+		using SKBitmap bitmap = new SKBitmap(tex.width, tex.height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+		for (int y = 0; y < tex.height; y++)
+			for (int x = 0; x < tex.width; x++)
+			{
+				Color32 c = px[(tex.height - 1 - y) * tex.width + x];
+				bitmap.SetPixel(x, y, new SKColor(c.r, c.g, c.b, c.a));
+			}
+		using SKData png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+		File.WriteAllBytes(file, png.ToArray());
+		Debug.Log("Player: saved " + tex.width + "x" + tex.height + " into " + file);
 	}
 
 	static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }

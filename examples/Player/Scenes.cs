@@ -107,6 +107,7 @@ public static class Scenes
 		trigger.transform.position = new Vector3(0, 3.05f, 7f);
 		Child(null, "Wall", typeof(BoxCollider)).transform.position = new Vector3(0, 0, 10f);
 		Child(null, "BasketStand", typeof(BoxCollider)).transform.position = new Vector3(0, 1.5f, 8f);
+		Child(null, "reduce01:pTorus1Shape", typeof(BoxCollider)).transform.position = trigger.transform.position; // the rim
 
 		GameObject screenBall = new GameObject("ScreenBall");
 		ScreenBallCtrl control = screenBall.AddComponent<ScreenBallCtrl>();
@@ -177,8 +178,10 @@ public static class Scenes
 		gif.AddComponent<GifAnimatorMessageAdaptorV1>().fsm = gif.AddComponent<PlayMakerFSM>();
 		gif.SetActive(true);
 
-		QRTextureGenerator qr = new GameObject("QR").AddComponent<QRTextureGenerator>();
+		// The generator's texture shows on a quad, as the editor wires it.
+		QRTextureGenerator qr = Child(null, "QR", typeof(MeshRenderer)).AddComponent<QRTextureGenerator>();
 		qr.tex = new Texture2D(256, 256);
+		qr.renderer.sharedMaterial.mainTexture = qr.tex;
 
 		// Tweens are saved disabled (an enabled one plays at once), fading from opaque to clear.
 		GameObject panel = new GameObject("Panel");
