@@ -76,7 +76,7 @@ public static class Program
 			case "swipe": Host.Swipe(new Vector2(P(w[1]), P(w[2])), new Vector2(P(w[3]), P(w[4]))); break;
 			case "list": foreach (GameObject o in Host.AllObjects()) Console.WriteLine(PathOf(o.transform) + (o.activeInHierarchy ? "" : " (inactive)")); break;
 			case "gui": foreach (var c in Host.GuiControls) Console.WriteLine(c); break;
-			case "save": Save(Find(w[1]).renderer?.sharedMaterial?.mainTexture as Texture2D ?? throw new ArgumentException(w[1] + " shows no texture"), w[2]); break;
+			case "save": Save(Find(w[1]).renderer?.material?.mainTexture as Texture2D ?? throw new ArgumentException(w[1] + " shows no texture"), w[2]); break;
 			case "pack":
 				BundleVersion version = w.Length > 3 && w[3] == "1" ? BundleVersion.Ver1_0_0 : BundleVersion.Ver2_0_0;
 				File.WriteAllBytes(w[2], BundleCryptography.PackAssetBundle(File.ReadAllBytes(w[1]), version));
@@ -88,7 +88,7 @@ public static class Program
 				else if (w[2] == "android") BundleUploader.UpdateBundleAndroid(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				else BundleUploader.UpdateBundleStandalone(assets, 0, 0, "None", 0, "2013001", "None", "None", "None", null);
 				break;
-			case "load": AsyncLoadEasyARBundle.LoadAsset(w[1], bundle => Debug.Log("Player: " + w[1] + " holds " + string.Join(", ", bundle.LoadAll().Select(o => o.name)))); break;
+			case "load": AsyncLoadEasyARBundle.LoadAsset(w[1], bundle => Debug.Log("Player: " + w[1] + (bundle == null ? " holds no bundle" : " holds " + string.Join(", ", bundle.LoadAll().Select(o => o.name))))); break;
 			// No physics runs: the host plays a collision (or a trigger entered from above) on the newest object of that name.
 			case "hit": Find(w[1]).SendMessage("OnCollisionEnter", new Collision(Find(w[2]).GetComponent<Collider>())); break;
 			case "trigger":

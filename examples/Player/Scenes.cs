@@ -181,7 +181,7 @@ public static class Scenes
 		// The generator's texture shows on a quad, as the editor wires it.
 		QRTextureGenerator qr = Child(null, "QR", typeof(MeshRenderer)).AddComponent<QRTextureGenerator>();
 		qr.tex = new Texture2D(256, 256);
-		qr.renderer.sharedMaterial.mainTexture = qr.tex;
+		qr.renderer.material.mainTexture = qr.tex;
 
 		// Tweens are saved disabled (an enabled one plays at once), fading from opaque to clear.
 		GameObject panel = new GameObject("Panel");

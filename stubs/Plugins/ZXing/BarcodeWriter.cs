@@ -10,7 +10,8 @@ namespace ZXing
 		public BarcodeWriter() { Renderer = new Color32Renderer(); }
 	}
 
-	// Turns the matrix into Width x Height pixels, row by row: black where the bit is set, white elsewhere.
+	// Turns the matrix into Width x Height pixels, black where the bit is set, white elsewhere; the top row last, as
+	// a texture's rows run from the bottom up.
 	public class Color32Renderer : IBarcodeRenderer<Color32[]>
 	{
 		public Color32[] Render(BitMatrix matrix, BarcodeFormat format, string content) => Render(matrix, format, content, null);
@@ -22,7 +23,7 @@ namespace ZXing
 			Color32 black = new Color32(0, 0, 0, 255), white = new Color32(255, 255, 255, 255);
 			for (int y = 0; y < h; y++)
 				for (int x = 0; x < w; x++)
-					px[y * w + x] = matrix[x, y] ? black : white;
+					px[(h - 1 - y) * w + x] = matrix[x, y] ? black : white;
 			return px;
 		}
 	}
