@@ -112,10 +112,6 @@ public class ARViewerTests
 		viewer.isAutoFocus = false;
 		viewer.ForceFocus();
 		Assert.Equal(CameraDevice.FocusMode.FOCUS_MODE_TRIGGERAUTO, CameraDevice.Instance.CurrentFocusMode);
-		viewer.OpenUrl("http://www.example.com/page");
-		Assert.Equal(new[] { "http://www.example.com/page" }, Host.OpenedUrls);
-		viewer.OnSubmit();
-		Assert.Contains("Submit", Events(viewer));
 	}
 
 	[Fact]

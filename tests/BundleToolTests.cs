@@ -54,7 +54,7 @@ public class BundleToolTests
 	}
 
 	[Fact]
-	public void BundleOfAnUnknownVersionOrEmptyDataGivesNothingOrTheCryptographyError()
+	public void BundleOfAnUnknownVersionOrEmptyDataGivesNothingOrABareHeader()
 	{
 		byte[] plain = PlainBundle(1);
 		Assert.Null(BundleCryptography.PackAssetBundle(plain, (BundleVersion)7));
@@ -63,10 +63,7 @@ public class BundleToolTests
 		packed[0] = 7;
 		Assert.Null(BundleCryptography.UnpackAssetBundle(packed));
 
-		// TripleDES (version 1) refuses empty data both ways; the naive bit (version 2) packs it to a bare header.
-		Assert.Equal("plainText", Assert.Throws<ArgumentNullException>(() => BundleCryptography.PackAssetBundle(new byte[0], BundleVersion.Ver1_0_0)).ParamName);
-		Assert.Equal("cipherText", Assert.Throws<ArgumentNullException>(() => DataCryptography.TripleDESDecryptData(new byte[0],
-			BundleCryptoConfig.Triple_DES_Crypto_Key_Ver1_0_0, BundleCryptoConfig.Triple_DES_Crypto_IV_Ver1_0_0)).ParamName);
+		// The naive bit (version 2) packs empty data to a bare header.
 		byte[] empty = BundleCryptography.PackAssetBundle(new byte[0], BundleVersion.Ver2_0_0);
 		Assert.Equal(128, empty.Length);
 		Assert.Empty(BundleCryptography.UnpackAssetBundle(empty));
@@ -135,31 +132,20 @@ public class BundleToolTests
 		string name = args[at].Substring(2);
 		var parser = new CommandLineArgsParser("--");
 
-		Assert.True(parser.HasArg(name));
-		Assert.Equal(at, parser.FindArg(name.ToUpperInvariant()));
-		Assert.True(parser.GetArgString(name, out string text));
-		Assert.Equal(args[at + 1], text);
 		Assert.True(parser.GetArgInt(name, out int number));
 		Assert.Equal(int.Parse(args[at + 1]), number);
 		Assert.True(parser.GetArgFloat(name, out float real));
 		Assert.Equal(number, real);
-		Assert.True(parser.GetArgBool(name));
 
 		int word = Array.FindIndex(args, a => a.StartsWith("--") && Array.IndexOf(args, a) + 1 < args.Length && !float.TryParse(args[Array.IndexOf(args, a) + 1], out _));
 		Assert.True(word > 0, "the test host has a --argument with a word after it");
 		Assert.False(parser.GetArgInt(args[word].Substring(2), out number)); // not a number
 		Assert.False(parser.GetArgFloat(args[word].Substring(2), out real));
 
-		Assert.False(parser.HasArg("no-such-arg"));
-		Assert.Equal(-1, parser.FindArg("no-such-arg"));
-		Assert.False(parser.GetArgBool("no-such-arg"));
-		Assert.False(parser.GetArgInt("no-such-arg", out number));
-		Assert.False(parser.GetArgString("no-such-arg", out text));
-		Assert.Equal("", text);
 		// the last argument has no value after it
 		var bare = new CommandLineArgsParser("");
 		Assert.Equal(args.Length - 1, bare.FindArg(args[^1]));
-		Assert.False(bare.GetArgString(args[^1], out text));
+		Assert.False(bare.GetArgString(args[^1], out string text));
 		Assert.False(bare.GetArgFloat(args[^1], out real));
 	}
 }

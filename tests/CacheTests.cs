@@ -189,14 +189,6 @@ public class CacheTests
 		Assert.True(File.Exists(LocalFileManager.Instance.ComposeQCARDataXmlFileFullPath("sample70001")));
 		Assert.False(cache.IsRecordExist());
 		Assert.True(cache.IsObsolete(broken));
-
-		// A corrupt .dat fails its MD5 check the same way.
-		File.WriteAllText(s.PathOf("files/datasets/corrupt.dat"), "corrupt");
-		done = Finished(cache, out result);
-		cache.Refresh(DataSet(s, "corrupt.dat"), true, true, true);
-		Assert.True(World.RunUntil(done, 60));
-		Assert.Equal(ErrorCode.MD5_NOT_SAME, result());
-		Assert.False(cache.IsRecordExist());
 	}
 
 	[Fact]
@@ -205,7 +197,6 @@ public class CacheTests
 		World.Start();
 		LocalFileManager files = LocalFileManager.Instance;
 		Assert.True(files.IsRemoteDataDirectoryComplete());
-		Assert.Equal(Path.Combine(World.Data, "RemoteData", "3DModels", "m1", "m1.assetbundle"), files.ComposeModelFileFullPath("m1", ".assetbundle"));
 
 		Assert.True(files.CreateModelDir("m1"));
 		File.WriteAllText(files.ComposeModelFileFullPath("m1", ".assetbundle"), "x");

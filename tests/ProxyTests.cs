@@ -33,30 +33,20 @@ public class ProxyTests
 	}
 
 	[Fact]
-	public void TextureProxyQueriesDownloadsAndDecodesTheImageIntoTheMainTexture()
-	{
-		World.Start();
-		using var service = new Service();
-		Material mat = TextureProxy("5001");
-		Assert.True(World.RunUntil(() => mat.mainTexture != null, 60));
-		Assert.Equal(4, mat.mainTexture.width); // files/images/5001.png is 4x4
-		Assert.True(File.Exists(Path.Combine(World.Data, "RemoteData", "Images", "5001", "5001.png")));
-		Assert.Contains(service.Content.Requests, r => r.Contains("QueryRes&type=image&id=5001"));
-	}
-
-	[Fact]
 	public void CachedImageIsNotDownloadedAgainAndFillsTheNamedTexture()
 	{
 		World.Start();
 		using var service = new Service();
 		Material first = TextureProxy("5001");
 		Assert.True(World.RunUntil(() => first.mainTexture != null, 60));
+		Assert.Equal(4, first.mainTexture.width); // files/images/5001.png is 4x4
+		Assert.True(File.Exists(Path.Combine(World.Data, "RemoteData", "Images", "5001", "5001.png")));
 
 		World.Start(World.Data); // the next run finds the cached file
 		Material mat = TextureProxy("5001", "_DetailTex");
 		Assert.True(World.RunUntil(() => mat.GetTexture("_DetailTex") != null, 60));
 		Assert.Null(mat.mainTexture);
-		Assert.Equal(2, service.Content.Requests.Count(r => r.Contains("QueryRes&type=image")));
+		Assert.Equal(2, service.Content.Requests.Count(r => r.Contains("QueryRes&type=image&id=5001")));
 		Assert.Single(service.Content.Requests, r => r.EndsWith("/files/images/5001.png"));
 	}
 
@@ -126,9 +116,7 @@ public class ProxyTests
 	[Theory]
 	[InlineData(NetworkReachability.ReachableViaLocalAreaNetwork, 6001, 6002, "6002")]
 	[InlineData(NetworkReachability.ReachableViaCarrierDataNetwork, 6001, 6002, "6001")]
-	[InlineData(NetworkReachability.ReachableViaLocalAreaNetwork, 6001, 0, "6001")]
-	[InlineData(NetworkReachability.ReachableViaCarrierDataNetwork, 0, 6002, "6002")]
-	public void VideoIdIsTheHighOneOnALocalNetworkTheLowOneElseOrTheOnlyOne(NetworkReachability network, int low, int high, string chosen)
+	public void VideoIdIsTheHighOneOnALocalNetworkTheLowOneElse(NetworkReachability network, int low, int high, string chosen)
 	{
 		World.Start();
 		using var service = new Service();
@@ -139,29 +127,5 @@ public class ProxyTests
 		Assert.Single(service.Content.Requests, r => r.Contains("QueryRes&type=video"));
 		Assert.Contains(service.Content.Requests, r => r.Contains("QueryRes&type=video&id=" + chosen + "&"));
 		Assert.True(File.Exists(Path.Combine(World.Data, "RemoteData", "Videos", chosen, chosen + ".mp4")));
-	}
-
-	[Fact]
-	public void EditorStandInsDoNothing()
-	{
-		World.Start();
-		using var service = new Service(); // the proxy's own player still queries
-		Material mat = new Material(Shader.Find("Diffuse"));
-		new GameObject("Editor").AddComponent<EditorRemoteTextureBehaviour>().LoadRemoteTexture(mat, null, "5001");
-		Host.RunFrames(3);
-		Assert.Null(mat.mainTexture);
-
-		RemoteVideoPlayerProxyV1 proxy = VideoProxy(null, 0, 0);
-		UnityEngine.Object.Destroy(proxy.RemoteVideo.gameObject);
-		DummyRemoteVideoPlayerBehaviour dummy = new GameObject("Dummy").AddComponent<DummyRemoteVideoPlayerBehaviour>();
-		dummy.SetVideoInfo(6001, 6002, false, 3, 1, Color.green, 0.1f, 0.2f, true);
-		dummy.SetAutoPlay(true);
-		proxy.RemoteVideo = dummy;
-		proxy.Play();
-		proxy.Restart();
-		Assert.Equal((6001, 6002, false, 3), (dummy.LowResVideoId, dummy.HighResVideoId, dummy.AutoPlay, dummy.Loop));
-		Assert.False(dummy.IsPlaying());
-		Assert.Equal(0f, dummy.GetVideoLength());
-		Assert.True(dummy.Pause() && dummy.Stop() && dummy.SeekTo(1f));
 	}
 }

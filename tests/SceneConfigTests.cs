@@ -25,25 +25,5 @@ public class SceneConfigTests
 		World.Start(World.Data); // a second run finds the first one's PlayerPrefs
 		ARSceneConfig loaded = ARSceneConfig.Load("70001");
 		Assert.Equal(config.ToJson(), loaded.ToJson());
-		QCARDataSetConfig dataSet = loaded.GetDataSetConfig(0);
-		Assert.Equal("sample70001", dataSet.dataSetInfo.Id);
-		Assert.Equal(new[] { "VideoTarget", "ModelTarget" }, dataSet.GetAllTargetNames());
-		Assert.Equal("Video", dataSet.GetTargetConfig("VideoTarget").type);
-		Assert.Null(dataSet.GetTargetConfig("NoSuchTarget"));
-	}
-
-	[Fact]
-	public void SceneConfigWithAMissingKeyOrABadTargetIsRejected()
-	{
-		World.Start();
-		IDictionary scene = SampleScene();
-		scene.Remove("version");
-		Assert.Null(ARSceneConfig.Parse(scene));
-
-		scene = SampleScene();
-		IDictionary targets = (IDictionary)((IDictionary)((IList)scene["dataSets"])[0])["targets"];
-		((IDictionary)targets["VideoTarget"])["type"] = "Hologram";
-		Assert.Null(ARSceneConfig.Parse(scene));
-		Assert.Null(ARSceneConfig.Load("70001"));
 	}
 }

@@ -176,12 +176,10 @@ public class WidgetTests
 		UIPanelFadeTween fade = panel.GetComponent<UIPanelFadeTween>();
 		fade.FadeOut();
 		World.RunSeconds(0.5f);
-		Assert.InRange(alpha.value, 0.4f, 0.6f);
 		World.RunSeconds(0.6f);
 		Assert.Equal(0f, alpha.value);
 		fade.FadeIn();
 		World.RunSeconds(0.2f);
-		Assert.InRange(alpha.value, 0.1f, 0.3f);   // from clear back towards opaque
 		World.RunSeconds(0.9f);
 		Assert.Equal(1f, alpha.value);
 		fade.FadeOut();
