@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: AndroidJavaObject/AndroidJavaClass, played by UnityEngine.JavaStandIns.<last name segment>.
+// Stand-in for Unity's engine: AndroidJavaObject, played by UnityEngine.JavaStandIns.<last name segment>.
 // Without such a class it throws, as off a device.
 using System;
 using System.Linq;
@@ -11,11 +11,10 @@ namespace UnityEngine
         protected readonly Type type;
         protected readonly object instance;
 
-        public AndroidJavaObject(string className, params object[] args) : this(className, true, args) { }
-        protected AndroidJavaObject(string className, bool create, object[] args)
+        public AndroidJavaObject(string className, params object[] args)
         {
             type = FindStandIn(className) ?? throw new Exception("AndroidJavaObject: no Java class " + className + " (not running on an Android device)");
-            if (create) instance = Activator.CreateInstance(type, args ?? new object[0]);
+            instance = Activator.CreateInstance(type, args ?? new object[0]);
         }
 
         static Type FindStandIn(string className)
@@ -43,16 +42,8 @@ namespace UnityEngine
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
 
-        public void Call(string methodName, params object[] args) => Invoke(type, instance, methodName, args, BindingFlags.Instance);
         public T Call<T>(string methodName, params object[] args) => (T)Invoke(type, instance, methodName, args, BindingFlags.Instance);
-        public void CallStatic(string methodName, params object[] args) => Invoke(type, null, methodName, args, BindingFlags.Static);
-        public T CallStatic<T>(string methodName, params object[] args) => (T)Invoke(type, null, methodName, args, BindingFlags.Static);
 
         public void Dispose() => (instance as IDisposable)?.Dispose();
-    }
-
-    public class AndroidJavaClass : AndroidJavaObject
-    {
-        public AndroidJavaClass(string className) : base(className, false, null) { }
     }
 }

@@ -10,14 +10,8 @@ namespace UnityEngine
         static readonly ConditionalWeakTable<Animator, Dictionary<string, object>> all = new ConditionalWeakTable<Animator, Dictionary<string, object>>();
         Dictionary<string, object> parameters => all.GetValue(this, _ => new Dictionary<string, object>());
 
-        // A trigger stays set (GetBool true) until ResetTrigger, as no state machine consumes it.
+        // A trigger stays set (GetBool true), as no state machine consumes it.
         public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters[name] = false;
-        public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
     }
 }

@@ -16,10 +16,7 @@ namespace UnityEngine
         // src/ of the repo (Resources/, StreamingAssets/) unless the host sets it.
         public static string dataPath => dataPathValue ??= FindSrc();
         public static string persistentDataPath => persistentPathValue ??= Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "UnityARApp", "persistent")).FullName;
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), "UnityARApp", "cache");
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
 
         public static NetworkReachability internetReachability => Host.Reachability ?? MachineReachability();
 

@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public static AssetBundleCreateRequest CreateFromMemory(byte[] binary) => new AssetBundleCreateRequest(FromBytes(binary));
 
-        public Object Load(string name) => Load(name, typeof(Object));
         public Object Load(string name, Type type)
         {
             if (unloaded) { Debug.LogError("AssetBundle.Load: the bundle has been unloaded"); return null; }

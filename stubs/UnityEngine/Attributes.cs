@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: the script attributes (not the engine; only what src/ names).
+// Stand-in for Unity's engine: the script attributes (not the engine; only what src/ names and Instantiate reads).
 using System;
 
 namespace UnityEngine
@@ -13,7 +13,4 @@ namespace UnityEngine
         { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 }

@@ -14,16 +14,12 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         bool playing;
         float startTime;
 
         public bool isPlaying => playing && (clip == null || clip.length <= 0f || loop || Time.time - startTime < clip.length / System.Math.Max(pitch, 0.01f));
 
         public void Play() { playing = clip != null; startTime = Time.time; }
-        public void Stop() => playing = false;
         public void Pause() => playing = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
 }

@@ -4,9 +4,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public float depth;
 
         public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: coroutines and yield instructions (not the engine; only what src/ calls).
+// Stand-in for Unity's engine: coroutines and yield instructions (not the engine; only what src/ and the stand-ins call).
 using System;
 using System.Collections;
 using System.Linq;
@@ -11,13 +11,11 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone => true;
-        public virtual float progress => isDone ? 1f : 0f;
     }
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
         internal IEnumerator e;
-        internal string method;
         internal object wait;
         internal int frame;
         internal bool atEndOfFrame, done;
@@ -26,7 +24,7 @@ namespace UnityEngine
 
     static partial class World
     {
-        internal static Coroutine StartCo(MonoBehaviour mb, IEnumerator e, string method)
+        internal static Coroutine StartCo(MonoBehaviour mb, IEnumerator e)
         {
             if (e == null) throw new NullReferenceException("routine is null");
             if (mb.go == null || !mb.go.InScene || !mb.go.activeInHierarchy || mb.destroyed)
@@ -34,7 +32,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, e = e, method = method };
+            var c = new Coroutine { owner = mb, e = e };
             coroutines.Add(c);
             Step(c);
             return c;
@@ -51,7 +49,7 @@ namespace UnityEngine
                 if (c.done) return;
                 if (!more) { Finish(c); return; }
                 var y = c.e.Current;
-                if (y is IEnumerator nested) y = StartCo(c.owner, nested, null);
+                if (y is IEnumerator nested) y = StartCo(c.owner, nested);
                 c.wait = y; c.frame = Time.frameCount; c.atEndOfFrame = phase == Phase.EndOfFrame;
                 c.until = Time.t + (y is WaitForSeconds w ? w.s : 0);
                 if (y is Coroutine inner && inner.done) continue;

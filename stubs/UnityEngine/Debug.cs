@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Debug (not the engine; only what src/ calls). Writes to standard output with the level.
+// Stand-in for Unity's engine: Debug (not the engine; only what src/ and the stand-ins call). Writes to standard output with the level.
 using System;
 
 namespace UnityEngine
@@ -8,12 +8,8 @@ namespace UnityEngine
         public static bool isDebugBuild => true;
         static void Write(string level, object message) => Console.WriteLine("[" + level + "] " + (message ?? "Null"));
         public static void Log(object message) => Write("Log", message);
-        public static void Log(object message, Object context) => Write("Log", message);
         public static void LogWarning(object message) => Write("Warning", message);
-        public static void LogWarning(object message, Object context) => Write("Warning", message);
         public static void LogError(object message) => Write("Error", message);
-        public static void LogError(object message, Object context) => Write("Error", message);
         public static void LogException(Exception exception) => Write("Exception", exception);
-        public static void LogException(Exception exception, Object context) => Write("Exception", exception);
     }
 }

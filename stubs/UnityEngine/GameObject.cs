@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: GameObject (not the engine; only what src/ calls).
+// Stand-in for Unity's engine: GameObject (not the engine; only what src/, the stand-ins, the Player and the tests call).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -79,7 +79,6 @@ namespace UnityEngine
         public AudioSource audio => GetComponent<AudioSource>();
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public Collider collider => GetComponent<Collider>();
-        public Camera camera => GetComponent<Camera>();
 
         // Active scene objects by name, or by a path of names ("a/b/c", "/root/child").
         public static GameObject Find(string name)
@@ -96,10 +95,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            World.scene.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options, false);
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
@@ -112,15 +107,6 @@ namespace UnityEngine
                 if (!c.destroyed) got |= World.Deliver(c, methodName, value, hasValue);
             if (!got && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool got = false;
-            foreach (var g in Tree(false).ToList())
-                foreach (var c in g.comps.OfType<MonoBehaviour>().ToList())
-                    if (!c.destroyed) got |= World.Deliver(c, methodName, value, true);
-            if (!got && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
     }
 }

@@ -47,7 +47,6 @@ namespace UnityEngine
             };
         }
 
-        public static void SetScreenSize(int width, int height) { Screen.width = width; Screen.height = height; }
         public static void SetLocation(float latitude, float longitude) => Input.location.fix = new LocationInfo { latitude = latitude, longitude = longitude };
 
         // Touches for one frame each: every call queues one more frame (the next frame without queued touches).
@@ -75,15 +74,6 @@ namespace UnityEngine
 
         // The next OnGUI pass's text field (by index among the last frame's text fields) returns text.
         public static void TypeInto(int index, string text) { HookInput(); typingPending[index] = text; }
-        // The same for the field whose current text (or else the label before it) is `field`; false if none.
-        public static bool TypeInto(string field, string text)
-        {
-            var fields = GuiControls.Where(c => c.Kind == "TextField").ToList();
-            int i = fields.FindIndex(c => c.Value == field);
-            if (i < 0) i = fields.FindIndex(c => c.Label == field);
-            if (i >= 0) TypeInto(i, text);
-            return i >= 0;
-        }
 
         internal static bool GuiButton(string text)
         {

@@ -29,7 +29,7 @@ namespace UnityEngine
                 foreach (var g in gos)
                     foreach (var x in g.Tree(true).ToList()) { x.destroyed = true; foreach (var c in x.comps) c.destroyed = true; }
             }
-            World.behaviours.Clear(); World.coroutines.Clear(); World.pendingDestroys.Clear(); World.invokes.Clear();
+            World.behaviours.Clear(); World.coroutines.Clear(); World.pendingDestroys.Clear();
             Time.t = 0; Time.frameCount = 0; Time.timeScale = 1f;
             World.phase = World.Phase.None;
             Resetting?.Invoke();
@@ -47,7 +47,6 @@ namespace UnityEngine
             foreach (var mb in mbs)
                 if (World.Live(mb) && !mb.started) { mb.started = true; World.Call(mb, "Start", true); }
             foreach (var mb in mbs) if (World.Live(mb) && mb.started) World.Call(mb, "Update");
-            World.RunInvokes();
             World.ResumeCoroutines(false);
             foreach (var mb in World.behaviours.ToList()) if (World.Live(mb) && mb.started) World.Call(mb, "LateUpdate");
             // Rendering: each enabled camera tells the scripts on its GameObject before it renders.
@@ -79,8 +78,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<(Object obj, double due)> pendingDestroys = new List<(Object, double)>();
-        internal class Invocation { internal MonoBehaviour mb; internal string method; internal double due; internal int frame; }
-        internal static readonly List<Invocation> invokes = new List<Invocation>();
 
         internal static bool Live(MonoBehaviour mb) => !mb.destroyed && !mb.disabled && mb.awoken && mb.go.activeInHierarchy;
 
@@ -114,7 +111,7 @@ namespace UnityEngine
         {
             var m = FindMethod(mb.GetType(), name, false);
             if (m == null) return;
-            if (Run(mb, m, null) is IEnumerator e && mayBeCoroutine && !mb.destroyed) StartCo(mb, e, null);
+            if (Run(mb, m, null) is IEnumerator e && mayBeCoroutine && !mb.destroyed) StartCo(mb, e);
         }
 
         // SendMessage to one script: a method with the one argument, or without any.
@@ -130,7 +127,7 @@ namespace UnityEngine
             m ??= FindMethod(mb.GetType(), name, false);
             if (m == null) return false;
             var r = Run(mb, m, m.GetParameters().Length == 1 ? new[] { value } : null);
-            if (r is IEnumerator e && !mb.destroyed) StartCo(mb, e, null);
+            if (r is IEnumerator e && !mb.destroyed) StartCo(mb, e);
             return true;
         }
 
@@ -199,7 +196,6 @@ namespace UnityEngine
             {
                 if (mb.awoken && onDestroy) Call(mb, "OnDestroy");
                 StopCos(mb, x => true);
-                invokes.RemoveAll(i => i.mb == (object)mb);
                 behaviours.Remove(mb);
             }
             c.destroyed = true;
@@ -213,15 +209,6 @@ namespace UnityEngine
                 if (due.Count == 0) return;
                 pendingDestroys.RemoveAll(p => p.due <= Time.t + 1e-5);
                 foreach (var p in due) Kill(p.obj);
-            }
-        }
-
-        internal static void RunInvokes()
-        {
-            foreach (var i in invokes.Where(i => i.frame < Time.frameCount && i.due <= Time.t + 1e-5).ToList())
-            {
-                invokes.Remove(i);
-                if (!i.mb.destroyed) Call(i.mb, i.method);
             }
         }
 

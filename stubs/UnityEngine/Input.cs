@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Input, Touch, TouchPhase, KeyCode, LocationService, Screen (not the engine; only what src/ calls).
+// Stand-in for Unity's engine: Input, Touch, TouchPhase, KeyCode, LocationService, Screen (not the engine; only what src/ and the stand-ins call).
 // The host feeds them through Host (Host.Input.cs).
 using System.Collections.Generic;
 
@@ -8,7 +8,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
@@ -33,7 +32,6 @@ namespace UnityEngine
         internal static Touch[] current = new Touch[0];
         internal static readonly HashSet<KeyCode> held = new(), down = new(), up = new();
         public static int touchCount => current.Length;
-        public static Touch[] touches => (Touch[])current.Clone();
         public static Touch GetTouch(int index) => current[index];
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);

@@ -40,6 +40,5 @@ namespace UnityEngine
         public void SetTexture(string propertyName, Texture value) => textures[propertyName] = value;
         public Texture GetTexture(string propertyName) => textures.TryGetValue(propertyName, out var t) ? t : null;
         public void SetFloat(string propertyName, float value) => floats[propertyName] = value;
-        public float GetFloat(string propertyName) => floats.TryGetValue(propertyName, out var f) ? f : 0f;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Object, the base of engine objects (not the engine; only what src/ calls).
+// Stand-in for Unity's engine: Object, the base of engine objects (not the engine; only what src/ and the stand-ins call).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,12 +10,9 @@ namespace UnityEngine
 {
     public class Object
     {
-        static int nextId;
-        int id;
         internal bool destroyed;
         string _name;
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => id != 0 ? id : (id = ++nextId);
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         internal static bool Dead(Object o) => ReferenceEquals(o, null) || o.destroyed;
@@ -29,7 +26,6 @@ namespace UnityEngine
         }
         public static void DestroyObject(Object obj, float t = 0f) => Destroy(obj, t);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => World.Kill(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static Object Instantiate(Object original) => Clone(original, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, position, rotation);
@@ -49,7 +45,7 @@ namespace UnityEngine
             if (!(orig is GameObject) && !(orig is Component))
             {
                 var o = (Object)orig.MemberwiseClone();
-                o.id = 0; o.name = orig.name + "(Clone)";
+                o.name = orig.name + "(Clone)";
                 return o;
             }
             var src = orig as GameObject ?? ((Component)orig).gameObject;

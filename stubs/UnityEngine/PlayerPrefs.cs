@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        // key -> [type ("s", "i" or "f"), value]
+        // key -> [type ("s" or "i"), value]
         static Dictionary<string, string[]> prefs;
         static readonly object gate = new object();
 
@@ -41,8 +41,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Get(key, "s") ?? defaultValue;
         public static void SetInt(string key, int value) => Set(key, "i", value.ToString(CultureInfo.InvariantCulture));
         public static int GetInt(string key, int defaultValue = 0) { var v = Get(key, "i"); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
-        public static void SetFloat(string key, float value) => Set(key, "f", value.ToString("R", CultureInfo.InvariantCulture));
-        public static float GetFloat(string key, float defaultValue = 0f) { var v = Get(key, "f"); return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture); }
         public static bool HasKey(string key) { lock (gate) return Prefs.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (gate) { if (Prefs.Remove(key)) Save(); } }
         public static void DeleteAll() { lock (gate) { Prefs.Clear(); Save(); } }

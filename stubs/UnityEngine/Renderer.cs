@@ -20,11 +20,6 @@ namespace UnityEngine
             get { var m = materials; return m.Length > 0 ? m[0] : null; }
             set { m_Materials = new[] { value }; instanced = true; }
         }
-        public Material sharedMaterial
-        {
-            get => m_Materials.Length > 0 ? m_Materials[0] : null;
-            set { m_Materials = new[] { value }; instanced = false; }
-        }
         public Material[] materials
         {
             get
@@ -39,7 +34,6 @@ namespace UnityEngine
             }
             set { m_Materials = (Material[])value.Clone(); instanced = true; }
         }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])value.Clone(); instanced = false; } }
     }
 
     public class MeshRenderer : Renderer { }

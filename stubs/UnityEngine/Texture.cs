@@ -33,15 +33,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public Color[] GetPixels() => Array.ConvertAll(pixels, c => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f));
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != pixels.Length)
-                throw new ArgumentException("Texture2D.SetPixels: the array holds " + (colors?.Length ?? 0) + " pixels, the texture " + pixels.Length);
-            SetPixels32(Array.ConvertAll(colors, c => new Color32(B(c.r), B(c.g), B(c.b), B(c.a))));
-        }
-        static byte B(float v) => (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
-
         // Uploading to a GPU is not modelled; the pixels are already in place.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 

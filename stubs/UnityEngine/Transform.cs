@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Transform (not the engine; only what src/ calls).
+// Stand-in for Unity's engine: Transform (not the engine; only what src/, the stand-ins, the Player and the tests call).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +20,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? ls : Mul(parentT.lossyScale, ls);
         public Vector3 position
         {
@@ -66,17 +65,11 @@ namespace UnityEngine
         }
         public Transform FindChild(string name) => Find(name);
 
-        public void Rotate(Vector3 eulerAngles) => lr = lr * Quaternion.Euler(eulerAngles);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             var q = Quaternion.AngleAxis(angle, axis);
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void Translate(Vector3 translation) => position = position + rotation * translation;
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
-        public void LookAt(Transform target) => LookAt(target.position);
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         internal readonly List<(string name, byte[] data, string fileName, string mimeType)> files = new List<(string, byte[], string, string)>();
 
         public void AddField(string fieldName, string value) => fields.Add((fieldName, value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
             => files.Add((fieldName, contents, fileName ?? "file.dat", mimeType));
 
@@ -83,14 +82,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, (HttpContent)null, false) { }
         public WWW(string url, WWWForm form) : this(url, form?.ToContent(), true) { }
-        public WWW(string url, byte[] postData) : this(url, MakeRaw(postData), true) { }
-
-        static HttpContent MakeRaw(byte[] postData)
-        {
-            var c = new ByteArrayContent(postData ?? new byte[0]);
-            c.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
-            return c;
-        }
 
         WWW(string url, HttpContent content, bool post)
         {
