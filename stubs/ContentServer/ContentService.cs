@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -127,7 +126,7 @@ namespace ContentServer
 			string route = q["r"];
 			headers.TryGetValue("Content-Type", out string contentType);
 			if (method == "POST" && contentType != null && contentType.StartsWith("multipart/form-data"))
-				return Json(Upload(body, contentType, uri));
+				return Json(Upload(body, contentType));
 			if (route == null)
 				return ServeFile(Uri.UnescapeDataString(uri.AbsolutePath));
 			if (route.Equals(SceneQueryRoute, StringComparison.OrdinalIgnoreCase))
@@ -162,10 +161,10 @@ namespace ContentServer
 		}
 
 		// BundleUploader's form: Model3dInfo[...] fields and the bundle file; the file goes to files/uploads/.
-		string Upload(byte[] body, string contentType, Uri uri)
+		string Upload(byte[] body, string contentType)
 		{
 			string boundary = Attr(contentType, "boundary");
-			var stored = new List<string>();
+			bool stored = false;
 			foreach (var (name, file, data) in Multipart(body, boundary))
 			{
 				if (string.IsNullOrEmpty(file)) { Console.WriteLine("[ContentServer] upload field " + name + "=" + Encoding.UTF8.GetString(data)); continue; }
@@ -174,11 +173,9 @@ namespace ContentServer
 				Directory.CreateDirectory(dir);
 				File.WriteAllBytes(Path.Combine(dir, fileName), data);
 				Console.WriteLine("[ContentServer] upload stored files/uploads/" + fileName + " (" + data.Length + " bytes)");
-				stored.Add("{\"url\":\"http://" + uri.Host + "/files/uploads/" + Uri.EscapeDataString(fileName)
-					+ "\",\"md5\":\"" + Convert.ToHexStringLower(MD5.HashData(data)) + "\"}");
+				stored = true;
 			}
-			return stored.Count == 0 ? "{\"errorCode\":\"1\",\"message\":\"no file posted\"}"
-				: "{\"errorCode\":\"0\",\"files\":[" + string.Join(",", stored) + "]}";
+			return stored ? "{\"errorCode\":\"0\"}" : "{\"errorCode\":\"1\",\"message\":\"no file posted\"}";
 		}
 
 		static List<(string, string, byte[])> Multipart(byte[] body, string boundary)
