@@ -33,7 +33,6 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> held = new(), down = new(), up = new();
         public static int touchCount => current.Length;
         public static Touch GetTouch(int index) => current[index];
-        public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static LocationService location { get; } = new LocationService();
