@@ -9,7 +9,6 @@ using System.Linq;
 using System.Threading;
 using EvlaVik;
 using QCARExt;
-using SkiaSharp;
 using UnityEngine;
 
 public static class Program
@@ -144,19 +143,10 @@ public static class Program
 		Console.WriteLine(s);
 	}
 
-	// A texture as a PNG, top row first (the texture's rows run from the bottom up).
+	// A texture as a PNG file.
 	static void Save(Texture2D tex, string file)
 	{
-		Color32[] px = tex.GetPixels32();
-		using SKBitmap bitmap = new SKBitmap(tex.width, tex.height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
-		for (int y = 0; y < tex.height; y++)
-			for (int x = 0; x < tex.width; x++)
-			{
-				Color32 c = px[(tex.height - 1 - y) * tex.width + x];
-				bitmap.SetPixel(x, y, new SKColor(c.r, c.g, c.b, c.a));
-			}
-		using SKData png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-		File.WriteAllBytes(file, png.ToArray());
+		File.WriteAllBytes(file, tex.EncodeToPNG());
 		Debug.Log("Player: saved " + tex.width + "x" + tex.height + " into " + file);
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine: Texture, Texture2D (pixels kept, SkiaSharp decoding), TextureFormat (not the engine).
+// Stand-in for Unity's engine: Texture, Texture2D (pixels kept, SkiaSharp decoding and PNG encoding), TextureFormat (not the engine).
 using System;
 using SkiaSharp;
 
@@ -59,6 +59,20 @@ namespace UnityEngine
             width = w; height = h; pixels = decoded;
             format = codec.EncodedFormat == SKEncodedImageFormat.Jpeg ? TextureFormat.RGB24 : TextureFormat.ARGB32;
             return true;
+        }
+
+        // The pixels as a PNG, top row first.
+        public byte[] EncodeToPNG()
+        {
+            using var bitmap = new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    Color32 c = pixels[(height - 1 - y) * width + x];
+                    bitmap.SetPixel(x, y, new SKColor(c.r, c.g, c.b, c.a));
+                }
+            using SKData png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+            return png.ToArray();
         }
     }
 }
