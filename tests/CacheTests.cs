@@ -91,6 +91,7 @@ public class CacheTests
 			cache.Refresh(info, true, false, true);
 			Assert.True(World.RunUntil(done, 60), file);
 			Assert.Equal(ErrorCode.OK, result());
+			Assert.False(cache.IsRefreshing(), file);
 			Assert.True(File.Exists(file));
 			Assert.True(cache.CheckSanity());
 			Assert.False(cache.IsObsolete(info));
@@ -148,6 +149,11 @@ public class CacheTests
 		Assert.False(queue.IsInQueue(later, videoUrl, "", Path.Combine(dir, "later")));
 		Assert.True(World.RunUntil(() => order.Count == 5, 60));
 		Assert.Equal("later OK", order[4]);
+
+		// A task without a finish callback gives its worker back when done: the next one starts.
+		queue.EnqueueTask(Video("silent", "6000"), videoUrl, "", Path.Combine(dir, "silent"), false, null, null);
+		Enqueue(Video("next", "6000"), videoUrl, "next");
+		Assert.True(World.RunUntil(() => order.Count == 6, 60));
 	}
 
 	[Fact]

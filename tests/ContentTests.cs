@@ -3,7 +3,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using EvlaVik;
 using QCARExt;
@@ -182,11 +184,62 @@ public class ContentTests
 		Assert.True(model != null);
 		World.RunSeconds(1);
 		Assert.True(model == null);
+		Assert.False(Target("ModelTarget").GetComponent<TrackableEventHandler3DModel>().IsInTracking()); // still lost
 
 		Find("ModelTarget");
 		Assert.True(Model() != null); // again, from the bundle kept in memory
 		Assert.Equal(AssetBundleCacheStatus.LOADED, AssetBundleCacheManager.Instance.GetAssetBundleStatus(
 			"file://" + LocalFileManager.Instance.ComposeModelFileFullPath("m70001", ".easyarbundle")));
+	}
+
+	[Fact]
+	public void AModelLoadStillWaitingWhenItsTargetIsFoundAgainGivesOneModel()
+	{
+		World.Start();
+		using Service s = new Service();
+		LoadScene(s);
+		Find("ModelTarget");
+		Model();
+		TrackableEventHandler3DModel handler = Target("ModelTarget").GetComponent<TrackableEventHandler3DModel>();
+		handler.DismissARContent();
+		Find("ModelTarget", false);
+		// The bundle leaves memory and its file becomes a pipe, which gives the bytes only once they are written.
+		AssetBundleCacheManager.Instance.assetBundlePool.Clear();
+		string file = LocalFileManager.Instance.ComposeModelFileFullPath("m70001", ".easyarbundle");
+		byte[] bytes = File.ReadAllBytes(file);
+		File.Delete(file);
+		Process.Start("mkfifo", file).WaitForExit();
+
+		Find("ModelTarget");
+		Find("ModelTarget", false);
+		World.RunSeconds(6); // unloaded while the load still waits
+		Find("ModelTarget");
+		Assert.True(System.Threading.Tasks.Task.Run(() => File.WriteAllBytes(file, bytes)).Wait(10000)); // the load reads the pipe
+		Model();
+		World.RunSeconds(1);
+		Assert.Single(Target("ModelTarget").transform.Cast<Transform>(), t => t.name == "root(Clone)");
+	}
+
+	// A trackable whose data set was destroyed without it stands first in the tracker; content still finds its own.
+	[Fact]
+	public void ContentFindsItsTargetPastATrackableWhoseDataSetIsGone()
+	{
+		World.Start();
+		using Service s = new Service();
+		string xml = Path.Combine(World.Data, "gone.xml");
+		File.Copy(s.PathOf("files/datasets/sample70001.xml"), xml);
+		File.Copy(s.PathOf("files/datasets/sample70001.dat"), Path.ChangeExtension(xml, ".dat"));
+		ImageTracker tracker = TrackerManager.Instance.GetTracker<ImageTracker>();
+		DataSet gone = tracker.CreateDataSet();
+		Assert.True(gone.Load(xml, QCARUnity.StorageType.STORAGE_ABSOLUTE) && tracker.ActivateDataSet(gone) && tracker.DeactivateDataSet(gone));
+		Assert.True(tracker.DestroyDataSet(gone, false));
+
+		LoadScene(s);
+		Find("VideoTarget");
+		DynamicVideoPlaybackBehaviour video = PlayingVideo();
+		Assert.Same(Target("VideoTarget"), video.transform.parent.gameObject);
+		Find("ModelTarget");
+		Model();
 	}
 
 	[Fact]
@@ -288,6 +341,12 @@ public class ContentTests
 		Assert.Null(got[corrupt][0]);
 		Assert.Equal(AssetBundleCacheStatus.NOT_IN_CACHE, cache.GetAssetBundleStatus(corrupt));
 		Assert.Equal(AssetBundleCacheStatus.LOADED, cache.GetAssetBundleStatus(third));
+
+		// Three asked for at once: none still loading is dropped, so each reaches its callback.
+		string[] quick = { Bundle("e.assetbundle", "UnityFS\nroot\n"), Bundle("f.assetbundle", "UnityFS\nroot\n"), Bundle("g.assetbundle", "UnityFS\nroot\n") };
+		foreach (string path in quick) Get(path, ".assetbundle");
+		Assert.True(World.RunUntil(() => quick.All(p => got[p].Count == 1), 10));
+		Assert.All(quick, p => Assert.NotNull(got[p][0].Bundle));
 	}
 
 	[Fact]

@@ -452,7 +452,10 @@ namespace QCARExt
 		private bool IsTheRightImageTarget(QCARDataSetConfig dataSetConfig, string markerName, DataSet ownerDataSet, TrackableBehaviour tb)
 		{
 			// Normal targets match by dataset id and marker name; user defined targets are
-			// recognized by a dataset with an empty path.
+			// recognized by a dataset with an empty path. A trackable whose dataset is gone matches nothing.
+			if (ownerDataSet == null) {
+				return false;
+			}
 			if(!dataSetConfig.IsUserDefined) {
 				return (dataSetConfig.dataSetInfo.Id == IdFromPath(ownerDataSet.Path) && markerName == tb.Trackable.Name);
 			}
@@ -470,6 +473,7 @@ namespace QCARExt
 			TrackableBehaviour tbResult = null;
 			bool dataSetStillExsits = false;
 			foreach (TrackableBehaviour tb in stateManager.GetTrackableBehaviours()) {
+				ownerDataSet = null;
 				foreach (DataSet dataSetIt in imageTracker.GetDataSets()) {
 					if (dataSetIt.Contains(tb.Trackable)) {
 						ownerDataSet = dataSetIt;
@@ -477,13 +481,12 @@ namespace QCARExt
 					}
 				}
 				
-				// The break stops the whole search at the first orphaned trackable, so later
-				// trackables are never checked.
+				// An orphaned trackable is skipped and the search goes on with the next one.
 				if (ownerDataSet == null) {
 					if(Config.EnableDebugWarning()) {
 						Debug.LogWarning("Trackable exists but DataSet has been destroyed");
 					}
-					break;
+					continue;
 				}
 				
 				if (IsTheRightImageTarget(args.DataSetConfig, args.MarkerName, ownerDataSet, tb)) {
@@ -565,6 +568,7 @@ namespace QCARExt
 			TrackableBehaviour tbResult = null;
 			bool dataSetStillExsits = false;
 			foreach (TrackableBehaviour tb in stateManager.GetTrackableBehaviours()) {
+				ownerDataSet = null;
 				foreach (DataSet dataSetIt in imageTracker.GetDataSets()) {
 					if (dataSetIt.Contains(tb.Trackable)) {
 						ownerDataSet = dataSetIt;
@@ -576,7 +580,7 @@ namespace QCARExt
 					if(Config.EnableDebugLog()) {
 						Debug.Log("Trackable exists but DataSet has been destroyed");
 					}		
-					break;
+					continue;
 				}
 					
 				if(Config.EnableDebugLog()) {

@@ -78,8 +78,9 @@ namespace QCARExt
 		}
 		
 		/// <summary>
-		/// Eviction is first-in, first-out. With the limit at 2, adding a third path unloads the
-		/// entry at index 0. A path already in the pool is ignored and returns false.
+		/// Eviction is first-in, first-out among loaded entries. With the limit at 2, adding a third
+		/// path unloads the oldest loaded one; an entry still loading stays, so its load can finish
+		/// and call back. A path already in the pool is ignored and returns false.
 		/// </summary>
 		private bool AddAssetBundle (AssetBundleCache cache)
 		{
@@ -89,7 +90,7 @@ namespace QCARExt
 				
 				if (assetBundlePool.Count > Config.MaximumAssetBundleKeepInMemeory)
 				{
-					RemoveAssetBundle(0);
+					RemoveAssetBundle(assetBundlePool.FindIndex(c => c.Status == AssetBundleCacheStatus.LOADED));
 				}
 				return true;
 			}
@@ -99,7 +100,7 @@ namespace QCARExt
 		
 		private void RemoveAssetBundle (int idx)
 		{
-			if (idx < assetBundlePool.Count)
+			if (idx >= 0 && idx < assetBundlePool.Count)
 			{
 				if (Config.EnableDebugLog())
 					Debug.Log ("Remove cached bundle: " + assetBundlePool[idx].Path);
@@ -223,6 +224,7 @@ namespace QCARExt
 				if (Config.EnableDebugError ())
 					Debug.LogError ("www read assetbunlde failed : " + www.error);
 			}
+			www.Dispose ();
 			
 			UnityEngine.Object rootPrefab = null;
 			if (bundle != null) {

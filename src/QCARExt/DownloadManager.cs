@@ -113,9 +113,10 @@ namespace QCARExt
 			}
 
 			// The stats report reads inDownloadingTasks before the maps are cleared. Removing from
-			// downloadWorkerList frees a slot for Update.
-			if (taskId >= 0 && downloadFinishCallbacks[taskId] != null) {
-				downloadFinishCallbacks [taskId] (taskId, downloadResult);
+			// downloadWorkerList frees a slot for Update, also for a task without a finish callback.
+			if (taskId >= 0) {
+				if (downloadFinishCallbacks [taskId] != null)
+					downloadFinishCallbacks [taskId] (taskId, downloadResult);
 
 				if (Config.EnableReportDownloadStatistics)
 				{

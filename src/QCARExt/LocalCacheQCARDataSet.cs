@@ -136,6 +136,7 @@ namespace QCARExt
 					// Save to PlayerPrefs
 					RemoteQCARDataSetInfo.Save(dataSetInfo);
 				}
+				isRefreshing = false;
 			}
 		}
 		
@@ -172,6 +173,7 @@ namespace QCARExt
 					// Save to PlayerPrefs
 					RemoteQCARDataSetInfo.Save(dataSetInfo);
 				}
+				isRefreshing = false;
 			}
 		}
 		

@@ -41,13 +41,14 @@ namespace QCARExt
             {
                 if (mLostTracking)
                 {
-                    // The unload runs only once per loss because the flag is reset. The model
-                    // loads again on the next OnTrackingFound, since mModel is then null.
+                    // The unload runs only once per loss because mHasBeenFound is reset until the
+                    // next find; the target still counts as lost. The model loads again on the next
+                    // OnTrackingFound, since mModel is then null.
                     if (mSecondsSinceLost > 5 && !ModelConfig.TargetLostDisplay)
                     {
                         UnloadModel();
                         // Reset flag
-                        mLostTracking = false;
+                        mHasBeenFound = false;
                     }
 
                     // Keep track of how long tracking has been lost
@@ -138,9 +139,10 @@ namespace QCARExt
         // Load Models
         private void OnAssetBundleReady(AssetBundleCache assetBundleCache)
         {
-            // A null bundle or a bundle with no root prefab leaves mModel unchanged. It still
-            // clears IsInLoading, so the next found event retries the load.
-            if (assetBundleCache != null && assetBundleCache.RootPrefab != null)
+            // A null bundle or a bundle with no root prefab leaves mModel unchanged, and so does a
+            // second load's answer once a model is in place. It still clears IsInLoading, so the
+            // next found event retries the load.
+            if (assetBundleCache != null && assetBundleCache.RootPrefab != null && mModel == null)
             {
                 GameObject prefabModel = assetBundleCache.RootPrefab;
                 GameObject instanceModel = null;
