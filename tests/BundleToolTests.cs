@@ -33,23 +33,25 @@ public class BundleToolTests
 	}
 
 	[Fact]
-	public void PlainAssetBundleReachesTheCallbackAndAnotherExtensionIsAWrongBundle()
+	public void PlainAssetBundleReachesTheCallbackAndAnotherExtensionOrAMissingFileGivesNone()
 	{
 		World.Start();
 		using var service = new Service();
 		File.WriteAllBytes(service.PathOf("files/bundles/plain.assetbundle"), PlainBundle(2));
 		File.WriteAllBytes(service.PathOf("files/bundles/plain.zip"), PlainBundle(2));
 		AssetBundle plain = null;
-		int calls = 0;
+		int calls = 0, none = 0;
 		string log = World.Logged(() =>
 		{
 			AsyncLoadEasyARBundle.LoadAsset("http://res.contentserver.example/files/bundles/plain.assetbundle", b => { plain = b; calls++; });
-			AsyncLoadEasyARBundle.LoadAsset("http://res.contentserver.example/files/bundles/plain.zip", b => calls++);
-			World.RunUntil(() => plain != null && service.Content.Requests.Length == 2, 60);
+			AsyncLoadEasyARBundle.LoadAsset("http://res.contentserver.example/files/bundles/plain.zip", b => none += b == null ? 1 : 100);
+			AsyncLoadEasyARBundle.LoadAsset("http://res.contentserver.example/files/bundles/missing.assetbundle", b => none += b == null ? 1 : 100);
+			World.RunUntil(() => plain != null && none == 2, 60);
 			World.RunSeconds(1);
 		});
 		Assert.Equal(1, calls);
 		Assert.NotNull(plain);
+		Assert.Equal(2, none);
 		Assert.Contains("[Error] Wrong bundle!", log);
 	}
 

@@ -84,7 +84,12 @@ namespace EvlaVik
 					else
 					{
 						Debug.LogError("Wrong bundle!");
+						callback(null);
 					}
+				}
+				else
+				{
+					callback(null);
 				}
 			}
 		}

@@ -112,6 +112,7 @@ namespace EvlaVik
 					{
 						Debug.LogError(www.error);
 					}
+					www.Dispose();
 				}                
 			}
 			else if(SelectedAssets.Length > 1)

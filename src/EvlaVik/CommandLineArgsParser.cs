@@ -28,7 +28,7 @@ namespace EvlaVik
 
 		public Boolean HasArg(String argName) 
 		{
-			return Environment.CommandLine.Contains(argPrefix + argName);
+			return FindArg(argName) >= 0;
 		}
 
 		public int FindArg(String argName) 
