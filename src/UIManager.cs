@@ -130,7 +130,8 @@ public class UIManager : MonoBehaviour {
         _loader.OnSceneConfigParseFinish += OnSceneConfigParseFinish;
         _loader.OnDataSetReady += OnDataSetReady;
         _loader.OnDownloadProgress += OnDownloadProgress;
-        StartCoroutine(_loader.Load(appId, sceneId, LanguageManager.GetLocation()));
+        // Run on the loader, so destroying it ends the load as well.
+        _loader.StartCoroutine(_loader.Load(appId, sceneId, LanguageManager.GetLocation()));
         isVideoLoading = true;
         // Progress starts at 100 so the slow-download check stays quiet until the loader reports a
         // real percentage.
@@ -271,7 +272,8 @@ public class UIManager : MonoBehaviour {
             }
         }
 
-        ShowTarget();
+        if (sender == imageTarget)
+            ShowTarget();
         
         Debug.Log("Image Target: " + sender.name + " found");
         PlayMakerFSM.BroadcastEvent("OnFound");
@@ -289,7 +291,8 @@ public class UIManager : MonoBehaviour {
             }
         }
 
-        HideTarget();
+        if (sender == imageTarget)
+            HideTarget();
 
         Debug.Log("Image Target: " + sender.name + " lost");
 
@@ -362,6 +365,7 @@ public class UIManager : MonoBehaviour {
             if (bgCamera != null)
                 Destroy(bgCamera.gameObject);
             arCamera = null;
+            isVideoLoading = false;
         }
     }
 

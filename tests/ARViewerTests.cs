@@ -76,6 +76,11 @@ public class ARViewerTests
 		Assert.True(File.Exists(video.m_path));
 		Assert.True(World.RunUntil(() => video.CurrentState == DynamicVideoPlayerHelper.MediaState.PLAYING, 2));
 		Assert.Null(target.Find("loading"));
+		// Another target found and lost leaves this one's video playing and shown.
+		TrackerHost.SetTargetStatus("ModelTarget", true);
+		TrackerHost.SetTargetStatus("ModelTarget", false);
+		Host.RunFrame();
+		Assert.True(video.CurrentState == DynamicVideoPlayerHelper.MediaState.PLAYING && video.renderer.enabled);
 
 		World.RunSeconds(readyAt + 2.8f - Time.time);
 		Assert.Null(target.Find("endShow"));
@@ -95,9 +100,12 @@ public class ARViewerTests
 		Assert.Single(Events(viewer), e => e == "Back"); // once a press, however long it is held
 		Assert.False(Host.QuitRequested);
 
+		viewer.SendMessage("LoadData", "70001"); // and hidden at once: the load ends with its loader
 		viewer.HideCamera();
 		Host.RunFrame();
 		Assert.Null(GameObject.Find("ARCamera"));
+		World.RunSeconds(1);
+		Assert.DoesNotContain("CodeWrong", Events(viewer));
 		Assert.Null(UnityEngine.Object.FindObjectOfType<SetBGCameraLayerBehaviour>());
 		viewer.ShowCamera();
 		Host.RunFrame();
