@@ -214,7 +214,9 @@ public class ContentTests
 		Find("ModelTarget", false);
 		World.RunSeconds(6); // unloaded while the load still waits
 		Find("ModelTarget");
-		Assert.True(System.Threading.Tasks.Task.Run(() => File.WriteAllBytes(file, bytes)).Wait(10000)); // the load reads the pipe
+		System.Threading.Thread writer = new System.Threading.Thread(() => File.WriteAllBytes(file, bytes)) { IsBackground = true };
+		writer.Start();
+		Assert.True(writer.Join(10000)); // the load reads the pipe
 		Model();
 		World.RunSeconds(1);
 		Assert.Single(Target("ModelTarget").transform.Cast<Transform>(), t => t.name == "root(Clone)");
