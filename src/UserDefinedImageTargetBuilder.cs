@@ -34,15 +34,15 @@ public class UserDefinedImageTargetBuilder : MonoBehaviour {
 
 	/// <summary>
 	/// Scans until the camera frame is good enough, then builds the target named targetName with
-	/// screenSize as its width in scene units. A build already running is replaced.
+	/// sceneSizeWidth as its width in scene units. A build already running is replaced.
 	/// </summary>
-	public void Build(string targetName, int screenSize)
+	public void Build(string targetName, int sceneSizeWidth)
 	{
 		Stop();
-		StartCoroutine(BuildWhenFrameIsGood(targetName, screenSize));
+		StartCoroutine(BuildWhenFrameIsGood(targetName, sceneSizeWidth));
 	}
 
-	private IEnumerator BuildWhenFrameIsGood(string targetName, int screenSize)
+	private IEnumerator BuildWhenFrameIsGood(string targetName, int sceneSizeWidth)
 	{
 		ImageTargetBuilder builder = Builder;
 		if (builder == null)
@@ -58,7 +58,7 @@ public class UserDefinedImageTargetBuilder : MonoBehaviour {
 			yield return null;
 		}
 
-		if (!builder.Build(targetName, screenSize))
+		if (!builder.Build(targetName, sceneSizeWidth))
 		{
 			if (Config.EnableDebugError()) Debug.LogError("Build user defined target failed: " + targetName);
 			builder.StopScan();

@@ -24,12 +24,12 @@ namespace QCARExt
 		/// Stops the image target builder, then waits one frame before removing user-defined
 		/// targets, datasets and the camera.
 		/// </summary>
-		private IEnumerator _CleanUp()
+		private IEnumerator CleanUp()
 		{
             UserDefinedImageTargetBuilder.Instance.Stop();
             yield return 0;
-            ARSceneManager.Instance.DestoryAllUserDefinedImageTarget();
-            ARSceneManager.Instance.DestoryUserDefinedDataSet();
+            ARSceneManager.Instance.DestroyAllUserDefinedImageTarget();
+            ARSceneManager.Instance.DestroyUserDefinedDataSet();
             // Datasets are unloaded while the camera still exists; it is destroyed only
             // afterwards.
             ARSceneManager.Instance.UnloadAllDataSets();
@@ -37,7 +37,7 @@ namespace QCARExt
 			// Destroy ARCamera
 			GameObject arCamera = GameObject.Find("ARCamera");
             // A missing camera is allowed; cleanup goes on to the background camera.
-            if ((bool)arCamera)
+            if (arCamera)
             {
 
                 arCamera.GetComponent<QCARBehaviour>().enabled = false; 
@@ -47,7 +47,7 @@ namespace QCARExt
             }
 
 			SetBGCameraLayerBehaviour bgCamera = FindObjectOfType<SetBGCameraLayerBehaviour>();
-            if ((bool)bgCamera)
+            if (bgCamera)
             {
 
                 DestroyImmediate(bgCamera.gameObject);
@@ -59,19 +59,19 @@ namespace QCARExt
 		// public method to destroy ARCmea
 		public void DestroyARCamera ()
 		{
-			StartCoroutine(_CleanUp());
+			StartCoroutine(CleanUp());
 		}
 
         // public method to respawn ARCamera
         public void RespawnARCamera()
         {
             // Check to verify that we don't respawn the camera when it exists.
-            GameObject obj = GameObject.Find("ARCamera");
+            GameObject arCamera = GameObject.Find("ARCamera");
             // Only one camera may exist, and the name lookup is what enforces it.
-            if (obj) return;
+            if (arCamera) return;
 
-            obj = Instantiate(ARCameraPrefab) as GameObject;
-            obj.name = "ARCamera";
+            arCamera = Instantiate(ARCameraPrefab) as GameObject;
+            arCamera.name = "ARCamera";
         }
     }
 }

@@ -91,9 +91,7 @@ namespace QCARExt
 				return null;
 			
 			
-			ARSceneConfig arSceneConfig =  ARSceneConfig.Parse(sceneConfigDict);
-			
-			return arSceneConfig;
+			return Parse(sceneConfigDict);
 		}
 		
 		
@@ -158,31 +156,27 @@ namespace QCARExt
 		/// Keys match those Parse reads, so ToDict and Parse round-trip.
 		/// </summary>
 		public Dictionary<string, object> ToDict () {
-			Dictionary<string, object> _dict = new Dictionary<string, object>();
+			Dictionary<string, object> dict = new Dictionary<string, object>();
 			
-			_dict.Add("timeStamp", timeStamp);
-			_dict.Add("version", version);
+			dict.Add("timeStamp", timeStamp);
+			dict.Add("version", version);
 			
 			
-			List<Dictionary<string, object>> _dataSetConfigsDictList = new List<Dictionary<string, object>>();
+			List<Dictionary<string, object>> dataSetConfigDicts = new List<Dictionary<string, object>>();
 			
 			for(int i=0; i<DataSetCount; i++) {
-				_dataSetConfigsDictList.Add(dataSetConfigs[i].ToDict());
+				dataSetConfigDicts.Add(dataSetConfigs[i].ToDict());
 			}
 			
-			_dict.Add("dataSets", _dataSetConfigsDictList);
-			return _dict;
+			dict.Add("dataSets", dataSetConfigDicts);
+			return dict;
 		}
 		
 		
 		
 		public string ToJson() {
 			
-			Dictionary<string, object> _dict = ToDict();
-			
-			string _json = Json.Serialize(_dict);
-			
-			return _json;
+			return Json.Serialize(ToDict());
 		}
 	}
 

@@ -24,10 +24,10 @@ namespace QCARExt
         /// Set by ParseSceneResponse only when the whole response parses. QuerySceneConfig clears
         /// it first, so null afterwards means the remote query failed in some way.
         /// </summary>
-        private ARSceneConfig queryedSceneConfig;
+        private ARSceneConfig queriedSceneConfig;
 
         /// <summary>
-        /// Set only when a data set download fails. Nothing shown here reads it or resets it.
+        /// Set only when a data set download fails. Nothing reads it or resets it.
         /// </summary>
         private bool isSomethingWrongInPrepare = false;
 
@@ -61,7 +61,7 @@ namespace QCARExt
             {
                 Debug.Log(response);
             }
-            // Each failure below only logs and returns, leaving queryedSceneConfig null. The
+            // Each failure below only logs and returns, leaving queriedSceneConfig null. The
             // caller treats that as "use the cached config".
             IDictionary queryResult = (IDictionary)QCARExt.MiniJSON.Json.Deserialize(response);
 
@@ -106,9 +106,9 @@ namespace QCARExt
                 return;
             }
 
-            queryedSceneConfig = ARSceneConfig.Parse(sceneConfigData);
+            queriedSceneConfig = ARSceneConfig.Parse(sceneConfigData);
 
-            if (queryedSceneConfig == null)
+            if (queriedSceneConfig == null)
             {
                 if (Config.EnableDebugError())
                 {
@@ -120,13 +120,13 @@ namespace QCARExt
 
         /// <summary>
         /// Fetches and parses the remote config. Network errors are logged and never thrown, so the
-        /// caller only checks queryedSceneConfig.
+        /// caller only checks queriedSceneConfig.
         /// </summary>
         IEnumerator QuerySceneConfig(string url)
         {
             // Cleared before the request so a result from an earlier load can't be taken as this
             // one's.
-            queryedSceneConfig = null;
+            queriedSceneConfig = null;
             WWW www = new WWW(url);
 
             yield return www;
@@ -141,7 +141,7 @@ namespace QCARExt
             else
             {
                 string sceneQueryResponse = null;
-                if (Config.IsUseEncyptedSceneQueryAPI)
+                if (Config.IsUseEncryptedSceneQueryAPI)
                 {
                     sceneQueryResponse = Utils.DecryptNaiveBitEncryptedResponse(www.bytes);
                 }
@@ -189,7 +189,7 @@ namespace QCARExt
                 ReportAgent.Instance.Enqueue(reportUrl);
             }
 
-            if (queryedSceneConfig == null)
+            if (queriedSceneConfig == null)
             {
                 // cachedSceneConfig may also be null when nothing was cached. That case is logged
                 // below.
@@ -197,7 +197,7 @@ namespace QCARExt
             }
             else
             {
-                arSceneConfig = queryedSceneConfig;
+                arSceneConfig = queriedSceneConfig;
                 ARSceneConfig.Save(arSceneConfig, sceneId);
             }
 
@@ -272,11 +272,11 @@ namespace QCARExt
         }
 
         /// <summary>
-        /// The 200 is passed straight through as screenSize by PrepareDataSetAndARObjects.
+        /// The 200 is passed straight through as sceneSizeWidth by PrepareDataSetAndARObjects.
         /// </summary>
-        void PrepareUserDefinedDataSet(string targetName, int screenSize)
+        void PrepareUserDefinedDataSet(string targetName, int sceneSizeWidth)
         {
-            UserDefinedImageTargetBuilder.Instance.Build(targetName, screenSize);
+            UserDefinedImageTargetBuilder.Instance.Build(targetName, sceneSizeWidth);
         }
 
 
@@ -294,13 +294,13 @@ namespace QCARExt
 
             // The "as" cast yields null when the target isn't a video config, and the next line
             // then throws.
-            ARTargetConfigVideo _targetConfig = targetConfig as ARTargetConfigVideo;
+            ARTargetConfigVideo videoConfig = targetConfig as ARTargetConfigVideo;
 
             // Picks one resolution from the available video names; only that file is checked and
             // downloaded.
-            string videoName = OptimalVideoResPicker.Pick(_targetConfig.GetAllVideoNames());
+            string videoName = OptimalVideoResPicker.Pick(videoConfig.GetAllVideoNames());
 
-            RemoteARObjectInfo_Video videoInfo = _targetConfig.GetRemoteVideoInfo(videoName);
+            RemoteARObjectInfo_Video videoInfo = videoConfig.GetRemoteVideoInfo(videoName);
 
             // A null here means the picked name has no remote info. The method logs and raises no
             // event.
@@ -335,7 +335,7 @@ namespace QCARExt
                         // raise event to notify app the video is ready
                         if (OnVideoReady != null)
                         {
-                            OnVideoReady(this, new VideoReadyArgs(this, dataSetConfig, targetName, _targetConfig, videoName));
+                            OnVideoReady(this, new VideoReadyArgs(this, dataSetConfig, targetName, videoConfig, videoName));
                         }
                     }
                     else
@@ -370,7 +370,7 @@ namespace QCARExt
                 // raise event to notify app the video is ready
                 if (OnVideoReady != null)
                 {
-                    OnVideoReady(this, new VideoReadyArgs(this, dataSetConfig, targetName, _targetConfig, videoName));
+                    OnVideoReady(this, new VideoReadyArgs(this, dataSetConfig, targetName, videoConfig, videoName));
                 }
             }
         }
@@ -394,17 +394,17 @@ namespace QCARExt
 
             if (targetConfig.type.ToLower() == "Video".ToLower())
             {
-                ARTargetConfigVideo _targetConfig = targetConfig as ARTargetConfigVideo;
-                string videoName = OptimalVideoResPicker.Pick(_targetConfig.GetAllVideoNames());
-                RemoteARObjectInfo_Video videoInfo = _targetConfig.GetRemoteVideoInfo(videoName);
+                ARTargetConfigVideo videoConfig = targetConfig as ARTargetConfigVideo;
+                string videoName = OptimalVideoResPicker.Pick(videoConfig.GetAllVideoNames());
+                RemoteARObjectInfo_Video videoInfo = videoConfig.GetRemoteVideoInfo(videoName);
 
                 // videoInfo isn't null-checked here, unlike in PrepareARObjectVideo.
                 DownloadManager.Instance.StartPostponedDownload(videoInfo);
             }
             else if (targetConfig.type.ToLower() == "3DModel".ToLower())
             {
-                ARTargetConfig3DModel _targetConfig = targetConfig as ARTargetConfig3DModel;
-                RemoteARObjectInfo_3DModel modelInfo = _targetConfig.ModelInfo;
+                ARTargetConfig3DModel modelConfig = targetConfig as ARTargetConfig3DModel;
+                RemoteARObjectInfo_3DModel modelInfo = modelConfig.ModelInfo;
 
                 DownloadManager.Instance.StartPostponedDownload(modelInfo);
             }
@@ -429,8 +429,8 @@ namespace QCARExt
                 return;
             }
 
-            ARTargetConfig3DModel _targetConfig = targetConfig as ARTargetConfig3DModel;
-            RemoteARObjectInfo_3DModel modelInfo = _targetConfig.ModelInfo;
+            ARTargetConfig3DModel modelConfig = targetConfig as ARTargetConfig3DModel;
+            RemoteARObjectInfo_3DModel modelInfo = modelConfig.ModelInfo;
 
             LocalCache3DModel localCache =
                 LocalCacheManager.Instance.GetLocalCache3DModel(modelInfo.Id, modelInfo.Ext) as LocalCache3DModel;
@@ -450,7 +450,7 @@ namespace QCARExt
                         // raise event to notify app the 3D model is ready
                         if (OnModelReady != null)
                         {
-                            OnModelReady(this, new ModelReadyArgs(this, dataSetConfig, targetName, _targetConfig));
+                            OnModelReady(this, new ModelReadyArgs(this, dataSetConfig, targetName, modelConfig));
                         }
                     }
                     else
@@ -485,7 +485,7 @@ namespace QCARExt
                 // raise event to notify app the 3D model is ready
                 if (OnModelReady != null)
                 {
-                    OnModelReady(this, new ModelReadyArgs(this, dataSetConfig, targetName, _targetConfig));
+                    OnModelReady(this, new ModelReadyArgs(this, dataSetConfig, targetName, modelConfig));
                 }
             }
         }
@@ -503,11 +503,11 @@ namespace QCARExt
                 return;
             }
 
-            ARTargetConfigWebPage _targetConfig = targetConfig as ARTargetConfigWebPage;
+            ARTargetConfigWebPage webPageConfig = targetConfig as ARTargetConfigWebPage;
             
             // No null check on the event, unlike the other events. This throws when nothing
             // subscribes. A web page has nothing to download, so "now" is unused.
-            OnWebPageReady(this, new WebPageReadyArgs(this, dataSetConfig, targetName, _targetConfig));
+            OnWebPageReady(this, new WebPageReadyArgs(this, dataSetConfig, targetName, webPageConfig));
         }
 
         /// <summary>

@@ -51,8 +51,7 @@ namespace QCARExt
 		
 		private bool IsDataSetAlreadyLoaded(ImageTracker imageTracker, string id)
 		{
-			DataSet dataSet = GetDataSet(id);
-			return dataSet != null;
+			return GetDataSet(id) != null;
 		}
 		
 		private bool LoadDataSet(ImageTracker imageTracker, DataSetReadyArgs args, string dataSetPath, QCARUnity.StorageType storageType, bool activateDataSet)
@@ -96,8 +95,8 @@ namespace QCARExt
 				}
 				if (ds.Contains (tb.Trackable)) {
 					GameObject imgTarget = tb.gameObject;
-					// The key uses the file name of ds.Path, while line 94 stores the config id;
-					// both must agree for later lookups by id to work.
+					// The key uses the file name of ds.Path, while the helper's dataSetId below
+					// stores the config id; both must agree for later lookups by id to work.
 					imgTarget.name = "Empty Image Target: " + ComposeImageTargetKey(IdFromPath(ds.Path), tb.Trackable.Name);
 					imgTarget.transform.parent = gameObject.transform;
 					
@@ -202,7 +201,7 @@ namespace QCARExt
 			return null;
 		}
 		
-		private bool DestoryDataSet(DataSet dataSet)
+		private bool DestroyDataSet(DataSet dataSet)
 		{
 			ImageTracker imageTracker = TrackerManager.Instance.GetTracker<ImageTracker>();
 			if (imageTracker == null) {
@@ -222,17 +221,17 @@ namespace QCARExt
 			}
 			
 			// destroy all trackable behavior for targets in trackable
-			List<TrackableBehaviour> needDestory = new List<TrackableBehaviour>();
+			List<TrackableBehaviour> toDestroy = new List<TrackableBehaviour>();
 			// Only this dataset's trackable behaviours are hidden, and the list is copied first
 			// because destroying behaviours changes the collection being enumerated.
 			foreach (TrackableBehaviour tb in stateManager.GetTrackableBehaviours()) {
 				if (!dataSet.Contains(tb.Trackable))
 					continue;
-				needDestory.Add(tb);
+				toDestroy.Add(tb);
 				tb.gameObject.SetActive(false);
 			}			
 			
-			foreach (TrackableBehaviour tb in needDestory) {
+			foreach (TrackableBehaviour tb in toDestroy) {
 				DataSet ownerDataSet = null;
 				foreach (DataSet dataSetIt in imageTracker.GetDataSets()) {
 					if (dataSetIt.Contains(tb.Trackable)) {
@@ -275,10 +274,10 @@ namespace QCARExt
 				return false;
 			}
 			
-			return DestoryDataSet (dataSet);
+			return DestroyDataSet (dataSet);
 		}
 		
-		public bool DestoryUserDefinedDataSet()
+		public bool DestroyUserDefinedDataSet()
 		{
 			ImageTracker imageTracker = TrackerManager.Instance.GetTracker<ImageTracker>();
 			if (imageTracker == null) {
@@ -311,7 +310,7 @@ namespace QCARExt
 			}
 			
 			IEnumerable<DataSet> dataSets = imageTracker.GetDataSets();
-			// The datasets are copied into a list because DestoryDataSet removes them from the
+			// The datasets are copied into a list because DestroyDataSet removes them from the
 			// tracker while iterating.
 			List<DataSet> activeDataSets = new List<DataSet>();
 			foreach (DataSet dataSet in dataSets) {
@@ -319,7 +318,7 @@ namespace QCARExt
 			}
 			
 			foreach (DataSet dataSet in activeDataSets) {
-				DestoryDataSet(dataSet);
+				DestroyDataSet(dataSet);
 			}
 		}
 		
@@ -357,7 +356,7 @@ namespace QCARExt
 			return retVal;
 		}
 		
-		public void DestoryUserDefinedImageTarget(string markerName)
+		public void DestroyUserDefinedImageTarget(string markerName)
 		{
 			GameObject imgTarget = GetUserDefinedImageTarget(markerName);
 			if(imgTarget != null) {
@@ -372,7 +371,7 @@ namespace QCARExt
 			}
 		}
 		
-		public void DestoryAllUserDefinedImageTarget()
+		public void DestroyAllUserDefinedImageTarget()
 		{
 			if(userDefinedDataSet != null) {
 				// OK, we seem to have to reactivate and deactivate the dataset to unload the target properly, if not the target will 
@@ -471,7 +470,7 @@ namespace QCARExt
 			StateManager stateManager = TrackerManager.Instance.GetStateManager ();
 			DataSet ownerDataSet = null;
 			TrackableBehaviour tbResult = null;
-			bool dataSetStillExsits = false;
+			bool matchFound = false;
 			foreach (TrackableBehaviour tb in stateManager.GetTrackableBehaviours()) {
 				ownerDataSet = null;
 				foreach (DataSet dataSetIt in imageTracker.GetDataSets()) {
@@ -491,12 +490,12 @@ namespace QCARExt
 				
 				if (IsTheRightImageTarget(args.DataSetConfig, args.MarkerName, ownerDataSet, tb)) {
 					tbResult = tb;
-					dataSetStillExsits = true;
+					matchFound = true;
 					break;
 				}
 			}
 				
-			if (dataSetStillExsits) {
+			if (matchFound) {
 				if(Config.EnableDebugLog()) {
 					Debug.Log("Attach video to trackable: " + tbResult.Trackable.Name);
 				}
@@ -566,7 +565,7 @@ namespace QCARExt
 			StateManager stateManager = TrackerManager.Instance.GetStateManager ();
 			DataSet ownerDataSet = null;
 			TrackableBehaviour tbResult = null;
-			bool dataSetStillExsits = false;
+			bool matchFound = false;
 			foreach (TrackableBehaviour tb in stateManager.GetTrackableBehaviours()) {
 				ownerDataSet = null;
 				foreach (DataSet dataSetIt in imageTracker.GetDataSets()) {
@@ -588,12 +587,12 @@ namespace QCARExt
 				}
 				if (IsTheRightImageTarget(args.DataSetConfig, args.MarkerName, ownerDataSet, tb)) {
 					tbResult = tb;
-					dataSetStillExsits = true;
+					matchFound = true;
 					break;
 				}
 			}
 
-			if (dataSetStillExsits) {
+			if (matchFound) {
 				String dataSetId = args.DataSetConfig.dataSetInfo.Id;
 				String datasetNameUsedInMap = (args.DataSetConfig.IsUserDefined) ? "UserDefinedDataSet" : dataSetId;
 				GameObject imgTarget = tbResult.gameObject;

@@ -52,10 +52,7 @@ namespace QCARExt
 		}
 		public virtual string ToJson()
 		{
-			Dictionary<string, object> dict = ToDict();
-			string json = Json.Serialize(dict);
-			
-			return json;
+			return Json.Serialize(ToDict());
 		}
 	}
 } // namespace QCARExt

@@ -33,7 +33,7 @@ namespace QCARExt
 		{
 			ARTargetConfig3DModel retValue = new ARTargetConfig3DModel();
 			
-			// The indexer throws if "res" is absent, rather than returning null.
+			// A missing "res", or one that is not a dictionary, returns null.
 			IDictionary resDict = arTargetConfig3dModelDict["res"] as IDictionary;
 			if (resDict == null) {
 				return null;
@@ -44,28 +44,25 @@ namespace QCARExt
 				return null;
 			}
 			
-			IDictionary videoResDict = resDict[platformName] as IDictionary;
+			IDictionary modelResDict = resDict[platformName] as IDictionary;
 						
-			RemoteARObjectInfo_3DModel remoteARObject3D = RemoteARObjectInfo_3DModel.Parse(videoResDict);
-			if (remoteARObject3D == null) {
+			RemoteARObjectInfo_3DModel modelInfo = RemoteARObjectInfo_3DModel.Parse(modelResDict);
+			if (modelInfo == null) {
 				return null;
 			}
-			retValue.ModelInfo = remoteARObject3D;
+			retValue.ModelInfo = modelInfo;
 			
 			// A missing or malformed vector leaves that field and any later vectors at
 			// Vector3.zero; parsing continues.
 			try {		
 				IList positionVec3List = arTargetConfig3dModelDict["position"] as IList;
-				Vector3 position = Utils.ListToVector3(positionVec3List);
-				retValue.Position = position;
+				retValue.Position = Utils.ListToVector3(positionVec3List);
 				
 				IList rotationVec3List = arTargetConfig3dModelDict["rotation"] as IList;
-				Vector3 rotation = Utils.ListToVector3(rotationVec3List);
-				retValue.Rotation = rotation;
+				retValue.Rotation = Utils.ListToVector3(rotationVec3List);
 				
 				IList scaleVec3List = arTargetConfig3dModelDict["scale"] as IList;
-				Vector3 scale = Utils.ListToVector3(scaleVec3List);
-				retValue.Scale = scale;
+				retValue.Scale = Utils.ListToVector3(scaleVec3List);
 			}
 			catch (Exception ex) {
 				if(Config.EnableDebugError()) {
@@ -90,8 +87,7 @@ namespace QCARExt
 			
 			retValue.PoseFilterType = 0;
 			try {
-				int poseFilterTypeInt = Int32.Parse(arTargetConfig3dModelDict["poseFilter"] as string);
-				retValue.PoseFilterType = poseFilterTypeInt;
+				retValue.PoseFilterType = Int32.Parse(arTargetConfig3dModelDict["poseFilter"] as string);
 			}
 			catch (Exception ex) {
 				if(Config.EnableDebugError()) {
@@ -131,7 +127,7 @@ namespace QCARExt
 		/// <summary>
 		/// Only one model per platform is stored, so the name argument is ignored.
 		/// </summary>
-		public RemoteARObjectInfo_3DModel GetRemote3dModelInfo(string videoName)
+		public RemoteARObjectInfo_3DModel GetRemote3dModelInfo(string modelName)
 		{
 			return ModelInfo;
 		}

@@ -58,18 +58,15 @@ namespace QCARExt
 			try {
 				//get position
                 IList positionArray = arTargetConfigVideoDict["position"] as IList;
-				Vector3 position = Utils.ListToVector3(positionArray);
-				ret.Position = position;
+				ret.Position = Utils.ListToVector3(positionArray);
 
 				//get rotation
                 IList rotationArray = arTargetConfigVideoDict["rotation"] as IList;
-				Vector3 rotation = Utils.ListToVector3(rotationArray);
-				ret.Rotation = rotation;
+				ret.Rotation = Utils.ListToVector3(rotationArray);
 
 				//get scale
                 IList scaleArray = arTargetConfigVideoDict["scale"] as IList;
-				Vector3 scale = Utils.ListToVector3(scaleArray);
-				ret.Scale = scale;
+				ret.Scale = Utils.ListToVector3(scaleArray);
 			} catch (System.Exception e) {
 				if (Config.EnableDebugError())
 					Debug.LogError ("Parse position/rotation/scale failed: " + e.ToString ());
@@ -129,8 +126,7 @@ namespace QCARExt
 			try {
 				// When the value is not a string, "as string" gives null, so RedirectUrl can end
 				// up null rather than empty.
-				string redirectUrl = arTargetConfigVideoDict["redirectUrl"] as string;
-				ret.RedirectUrl = redirectUrl;
+				ret.RedirectUrl = arTargetConfigVideoDict["redirectUrl"] as string;
 			}
 			catch (System.Exception e) {
 				if (Config.EnableDebugError())

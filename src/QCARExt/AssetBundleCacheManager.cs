@@ -88,7 +88,7 @@ namespace QCARExt
 			{
 				assetBundlePool.Add(cache);
 				
-				if (assetBundlePool.Count > Config.MaximumAssetBundleKeepInMemeory)
+				if (assetBundlePool.Count > Config.MaximumAssetBundleKeepInMemory)
 				{
 					RemoveAssetBundle(assetBundlePool.FindIndex(c => c.Status == AssetBundleCacheStatus.LOADED));
 				}

@@ -6,7 +6,7 @@ namespace QCARExt {
 		public static EvlaVik.BundleGeneration CurrentBundleGeneration;
 		public static string SceneQueryAPIVer = "1_0_0";
 
-		public static bool IsUseEncyptedSceneQueryAPI = true;
+		public static bool IsUseEncryptedSceneQueryAPI = true;
 		public static bool EnableReportWebAPIStatistics = true;
 		public static bool EnableReportDownloadStatistics = true;
 		
@@ -23,7 +23,7 @@ namespace QCARExt {
 		/// Number of bundles AssetBundleCacheManager keeps loaded. Adding one more unloads the
 		/// oldest.
 		/// </summary>
-		public static int MaximumAssetBundleKeepInMemeory = 2;
+		public static int MaximumAssetBundleKeepInMemory = 2;
 		
 		public static bool EnableDebugLog()
 		{
