@@ -9,7 +9,7 @@ public abstract class AbstractRemoteVideoPlayerBehaviour : MonoBehaviour {
 	/// <summary>
 	/// Gives the player its video ids and display settings.
 	/// </summary>
-	public abstract void SetVideoInfo(int lowResVideId, int highResVideoId, bool autoPlay, int loop, int transparentType, Color chroma, float thresh1, float thresh2, bool fullScreen);
+	public abstract void SetVideoInfo(int lowResVideoId, int highResVideoId, bool autoPlay, int loop, int transparentType, Color chroma, float thresh1, float thresh2, bool fullScreen);
 
 	public abstract void SetAutoPlay(bool auto);
 

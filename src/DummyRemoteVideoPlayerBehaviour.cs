@@ -22,8 +22,8 @@ public class DummyRemoteVideoPlayerBehaviour : AbstractRemoteVideoPlayerBehaviou
 	/// <summary>
 	/// Only copies values; no playback starts here, whatever autoPlay says.
 	/// </summary>
-	public override void SetVideoInfo(int lowResVideId, int highResVideoId, bool autoPlay, int loop, int transparentType, Color chroma, float thresh1, float thresh2, bool fullScreen){
-		this.LowResVideoId = lowResVideId;
+	public override void SetVideoInfo(int lowResVideoId, int highResVideoId, bool autoPlay, int loop, int transparentType, Color chroma, float thresh1, float thresh2, bool fullScreen){
+		this.LowResVideoId = lowResVideoId;
 		this.HighResVideoId = highResVideoId;
 		this.AutoPlay = autoPlay;
 		this.Loop = loop;

@@ -170,7 +170,7 @@ public class CacheTests
 			RemoteFileDownloadWorker worker = RemoteFileDownloadWorker.NewWorker();
 			RemoteFileDownloadWorker.OnDownloadFinished done = (w, path, r) => { Assert.Equal(to, path); results[name] = r.errorCode; };
 			if (sum == null) worker.DownLoadAsync(from, to, done, (w, p) => progressCalls++);
-			else worker.DownLoadAsyncWitchMd5Check(from, sum, to, done, (w, p) => progressCalls++);
+			else worker.DownLoadAsyncWithMd5Check(from, sum, to, done, (w, p) => progressCalls++);
 		}
 
 		Download("good", url, md5.ToUpperInvariant(), Path.Combine(dir, "good.mp4"));

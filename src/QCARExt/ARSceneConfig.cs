@@ -81,7 +81,7 @@ namespace QCARExt
 			if (!PlayerPrefs.HasKey (key))
 				return null;
 			
-			string jsonString = Utils.GetEncrypedPlayerPrefString(key);
+			string jsonString = Utils.GetEncryptedPlayerPrefString(key);
 
 			if(Config.EnableDebugLog()) Debug.Log("Load local scene config : " + jsonString);
 
@@ -111,7 +111,7 @@ namespace QCARExt
 			
 			string jsonString = Json.Serialize(sceneConfigDict);
 			
-			Utils.SetEncrypedPlayerPrefString(key, jsonString);
+			Utils.SetEncryptedPlayerPrefString(key, jsonString);
 			
 			return true;
 		}

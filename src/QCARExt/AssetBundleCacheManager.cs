@@ -35,7 +35,7 @@ namespace QCARExt
 				if(instance == null)
 				{
 					GameObject newgo = new GameObject("AssetBundleCacheManager");
-					instance = newgo.AddComponent<AssetBundleCacheManager>() as AssetBundleCacheManager;
+					instance = newgo.AddComponent<AssetBundleCacheManager>();
 				}
 				
 				return instance;
@@ -269,7 +269,7 @@ namespace QCARExt
 		/// Polls every 0.3 s for at most 10 s. If the load is still running after that, the
 		/// coroutine ends without invoking the callback.
 		/// </summary>
-		private IEnumerator WaitAndCallback(string path, OnAssetBundleReady onAssetBundelReady)
+		private IEnumerator WaitAndCallback(string path, OnAssetBundleReady onAssetBundleReady)
 		{
 			float startTime = Time.time;
 			
@@ -278,7 +278,7 @@ namespace QCARExt
 				AssetBundleCacheStatus bundleStatus = GetAssetBundleStatus(path);
 				if (bundleStatus == AssetBundleCacheStatus.LOADED)
 				{
-					onAssetBundelReady(GetAssetBundleCache(path));
+					onAssetBundleReady(GetAssetBundleCache(path));
 					break;
 				}
 				else if (bundleStatus == AssetBundleCacheStatus.IN_LOADING)
@@ -287,7 +287,7 @@ namespace QCARExt
 				}
 				else
 				{
-					onAssetBundelReady(null);
+					onAssetBundleReady(null);
 					break;
 				}
 			}
@@ -301,20 +301,20 @@ namespace QCARExt
 		/// The callback runs synchronously when the bundle is already loaded, otherwise on a later
 		/// frame.
 		/// </summary>
-		public void GetRootPrefabOfAssetBundle(string path, string ext, OnAssetBundleReady onAssetBundelReady)
+		public void GetRootPrefabOfAssetBundle(string path, string ext, OnAssetBundleReady onAssetBundleReady)
 		{
 			AssetBundleCacheStatus status = GetAssetBundleStatus (path);
 			if (status == AssetBundleCacheStatus.LOADED)
 			{
-				onAssetBundelReady(GetAssetBundleCache(path));
+				onAssetBundleReady(GetAssetBundleCache(path));
 			}
 			else if (status == AssetBundleCacheStatus.IN_LOADING)
 			{
-				StartCoroutine(WaitAndCallback(path, onAssetBundelReady));
+				StartCoroutine(WaitAndCallback(path, onAssetBundleReady));
 			}
 			else // status = NOT_IN_CACHE // status.UNKNOWN
 			{
-				StartCoroutine(LoadAssetBundleAndCallback(path, ext, onAssetBundelReady));
+				StartCoroutine(LoadAssetBundleAndCallback(path, ext, onAssetBundleReady));
 			}
 		}
 

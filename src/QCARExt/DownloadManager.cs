@@ -57,7 +57,7 @@ namespace QCARExt
 				if(instance == null)
 				{
 					GameObject newgo = new GameObject("DownloadManager");
-					instance = newgo.AddComponent<DownloadManager>() as DownloadManager;
+					instance = newgo.AddComponent<DownloadManager>();
 				}
 				
 				return instance;
@@ -66,10 +66,10 @@ namespace QCARExt
 		
 		/// <summary>
 		/// Update starts only tasks above 5000, or dataset tasks. Others wait until
-		/// StartPostponedDownload adds PrioityVeryBig, e.g. 10 becomes 1000000010.
+		/// StartPostponedDownload adds PriorityVeryBig, e.g. 10 becomes 1000000010.
 		/// </summary>
-		private static int PreDownloadPrioityThresh = 5000;
-		private static int PrioityVeryBig = 1000000000;
+		private static int PreDownloadPriorityThresh = 5000;
+		private static int PriorityVeryBig = 1000000000;
 		
 		public DownloadManager ()
 		{
@@ -150,22 +150,21 @@ namespace QCARExt
 		/// </summary>
 		private int _FindTask (DownloadableInfo info, string url, string md5, string pathname)
 		{
-			int taskId = -1;
+			int index = -1;
 			
 			for (int i = 0; i < downloadTaskList.Count; i++) {
 				DownloadTask task = downloadTaskList [i];
 				if (task.Info.GetType() == info.GetType() && task.Info.Id == info.Id && task.Url.Equals(url) && task.Md5.Equals(md5) && task.Pathname.Equals(pathname)) {
-					taskId = i;
+					index = i;
 				}
 			}
 			
-			return taskId;
+			return index;
 		}
 
 		public bool IsInQueue(DownloadableInfo info, string url, string md5, string pathname)
 		{
-			int taskId = _FindTask(info, url, md5, pathname);
-			return taskId >=0;
+			return _FindTask(info, url, md5, pathname) >= 0;
 		}
 		
 		/// <summary>
@@ -207,13 +206,13 @@ namespace QCARExt
 		public int DownloadNow (DownloadableInfo info, string url, string md5, string pathname, bool checkMd5,
 			OnDownloadTaskFinish onDownloadFinish, OnDownloadTaskProgress onDownloadProgress)
 		{
-			int taskId = _FindTask (info, url, md5, pathname);
+			int queueIndex = _FindTask (info, url, md5, pathname);
 			int retTaskId = -1;
 			DownloadTask task = null;
-			if (taskId >= 0) {
-				task = downloadTaskList [taskId];
-				retTaskId = downloadTaskList [taskId].TaskId;
-				downloadTaskList.RemoveAt (taskId);
+			if (queueIndex >= 0) {
+				task = downloadTaskList [queueIndex];
+				retTaskId = task.TaskId;
+				downloadTaskList.RemoveAt (queueIndex);
 			} else {
 				retTaskId = TaskIdCnt++;
 				task = new DownloadTask (retTaskId, info, url, md5, pathname, checkMd5, onDownloadFinish, onDownloadProgress);
@@ -225,7 +224,7 @@ namespace QCARExt
 
 		public void StartPostponedDownload(DownloadableInfo info)
 		{
-			List<DownloadTask> postpondedTasks = new List<DownloadTask> ();
+			List<DownloadTask> postponedTasks = new List<DownloadTask> ();
 			// Walks backwards so RemoveAt does not shift entries not yet visited. Inserting each
 			// at 0 afterwards restores their original relative order.
 			for (int i = downloadTaskList.Count-1; i >= 0; i--)
@@ -234,16 +233,16 @@ namespace QCARExt
 				{
 					if (Config.EnableDebugLog())
 						Debug.Log ("Postponed download task found: " + downloadTaskList[i].Info.Id);
-					postpondedTasks.Add(downloadTaskList[i]);
+					postponedTasks.Add(downloadTaskList[i]);
 					downloadTaskList.RemoveAt(i);
 				}
 			}
 
-			for (int i =0; i<postpondedTasks.Count; i++)
+			for (int i =0; i<postponedTasks.Count; i++)
 			{
 				// A priority above 1147483647 wraps negative under this addition.
-				postpondedTasks[i].InnerPriority += PrioityVeryBig;
-				downloadTaskList.Insert(0, postpondedTasks[i]);
+				postponedTasks[i].InnerPriority += PriorityVeryBig;
+				downloadTaskList.Insert(0, postponedTasks[i]);
 			}
 		}
 		
@@ -273,7 +272,7 @@ namespace QCARExt
 				DownloadTask newTask = downloadTaskList [0];
 				// At most one task starts per frame, and only the head is examined. A head that
 				// misses the threshold holds back the whole queue.
-				if (newTask.InnerPriority > PreDownloadPrioityThresh || newTask.Info is RemoteQCARDataSetInfo) {
+				if (newTask.InnerPriority > PreDownloadPriorityThresh || newTask.Info is RemoteQCARDataSetInfo) {
 					downloadTaskList.RemoveAt (0);
 					StartCoroutine (_PerformDownloadTask (newTask));
 					if (Config.EnableDebugLog ()) {

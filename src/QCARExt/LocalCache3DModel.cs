@@ -59,10 +59,9 @@ namespace QCARExt
 				return true;
 			
 			int prefTimeStamp = Int32.Parse (prefInfo.TimeStamp);
-			int stampTimeStamp = Int32.Parse (remoteInfo.TimeStamp); 
+			int remoteTimeStamp = Int32.Parse (remoteInfo.TimeStamp); 
 			
-			bool isJsonVersionNewer = (stampTimeStamp > prefTimeStamp);
-			return isJsonVersionNewer;
+			return remoteTimeStamp > prefTimeStamp;
 		}
 		
 		public bool CheckSanity ()

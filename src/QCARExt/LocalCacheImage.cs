@@ -42,7 +42,7 @@ namespace QCARExt
 		/// </summary>
 		public bool IsObsolete(DownloadableInfo info)
 		{
-			RemoteImageInfo r_info = (RemoteImageInfo)info;
+			RemoteImageInfo remoteInfo = (RemoteImageInfo)info;
 			
 			// Check 1: PlayerPrefs Record
 			if (!IsRecordExist())
@@ -54,14 +54,14 @@ namespace QCARExt
 			
 			// Check 3: Compare Time Stamp
 			// get local timestamp
-			RemoteImageInfo l_info = RemoteImageInfo.Load(Id);
-			if (l_info==null)	// load local data failed
+			RemoteImageInfo localInfo = RemoteImageInfo.Load(Id);
+			if (localInfo==null)	// load local data failed
 				return true;
 			
 			// Both timestamps must be decimal strings that fit in an int; int.Parse throws on
 			// anything else, including null or empty.
-			int localTimeStamp = int.Parse(l_info.TimeStamp);
-			int remoteTimeStamp = int.Parse(r_info.TimeStamp);
+			int localTimeStamp = int.Parse(localInfo.TimeStamp);
+			int remoteTimeStamp = int.Parse(remoteInfo.TimeStamp);
 			
 			return remoteTimeStamp > localTimeStamp;
 		}
@@ -117,18 +117,18 @@ namespace QCARExt
 		
 		public void Refresh(DownloadableInfo info, bool checkMd5, bool force, bool now)
 		{
-			bool do_refresh = false;
+			bool needRefresh = false;
 			
 			if (force == true)
-				do_refresh = true;
+				needRefresh = true;
 			else
-				do_refresh = IsObsolete(info);
+				needRefresh = IsObsolete(info);
 			
 			// Stored even when no refresh happens, so a later completion callback saves whichever
 			// info the latest Refresh call passed in.
 			imageInfo = (RemoteImageInfo)info;
 			
-			if (do_refresh)
+			if (needRefresh)
 			{
 				// Create Folder
 

@@ -33,8 +33,6 @@ namespace QCARExt
 		
 		public ILocalCache GetLocalCacheQCARDataSet(string id)
 		{
-			ILocalCache localCache = null;
-			
 			// Create if not exist
 			string childName = "LocalCache: QCARDataSet " + id;
 			// Lookup is by child name, so the kind prefix and id together must be unique; ids with
@@ -65,9 +63,7 @@ namespace QCARExt
 			// Id is written on every call, including for an existing child; it matches the id
 			// already in the name.
 			childGameObject.GetComponent<LocalCacheQCARDataSet>().Id = id;
-			localCache = childGameObject.GetComponent<LocalCacheQCARDataSet>();
-						
-			return localCache;
+			return childGameObject.GetComponent<LocalCacheQCARDataSet>();
 		}
 		#endregion QCARDataSet
 		
@@ -79,8 +75,6 @@ namespace QCARExt
 		/// </summary>
 		public ILocalCache GetLocalCacheVideo(string id)
 		{
-			ILocalCache localCache = null;
-			
 			// Create if not exist
 			string childName = "LocalCache: Video " + id;
 			Transform childTransform = transform.Find(childName);
@@ -105,9 +99,7 @@ namespace QCARExt
 			}
 				
 			childGameObject.GetComponent<LocalCacheVideo>().Id = id;
-			localCache = childGameObject.GetComponent<LocalCacheVideo>();
-						
-			return localCache;
+			return childGameObject.GetComponent<LocalCacheVideo>();
 		}
 		
 		#endregion Video
@@ -119,8 +111,6 @@ namespace QCARExt
 		/// </summary>
 		public ILocalCache GetLocalCache3DModel(string id, string ext)
 		{
-			ILocalCache localCache = null;
-			
 			// Create if not exist
 			string childName = "LocalCache: 3DModel " + id;
 			Transform childTransform = transform.Find(childName);
@@ -147,9 +137,7 @@ namespace QCARExt
 			childGameObject.GetComponent<LocalCache3DModel>().Id = id;
 			childGameObject.GetComponent<LocalCache3DModel>().Ext = ext;
 			
-			localCache = childGameObject.GetComponent<LocalCache3DModel>();
-						
-			return localCache;
+			return childGameObject.GetComponent<LocalCache3DModel>();
 		}	
 		#endregion 3DModel
 		
@@ -160,8 +148,6 @@ namespace QCARExt
 		/// </summary>
 		public ILocalCache GetLocalCacheImage(string id, string ext)
 		{
-			ILocalCache localCache = null;
-			
 			// Create if not exist
 			string childName = "LocalCache: Image " + id;
 			Transform childTransform = transform.Find(childName);
@@ -188,9 +174,7 @@ namespace QCARExt
 			childGameObject.GetComponent<LocalCacheImage>().Id = id;
 			childGameObject.GetComponent<LocalCacheImage>().Ext = ext;
 			
-			localCache = childGameObject.GetComponent<LocalCacheImage>();
-						
-			return localCache;
+			return childGameObject.GetComponent<LocalCacheImage>();
 		}	
 		#endregion Image
 		

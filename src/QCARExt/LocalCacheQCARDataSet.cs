@@ -53,7 +53,7 @@ namespace QCARExt
 		/// </summary>
 		public bool IsObsolete(DownloadableInfo info)
 		{
-			RemoteQCARDataSetInfo r_info = (RemoteQCARDataSetInfo)info;
+			RemoteQCARDataSetInfo remoteInfo = (RemoteQCARDataSetInfo)info;
 			
 			// Check 1: PlayerPrefs Record
 			if (!IsRecordExist())
@@ -65,14 +65,14 @@ namespace QCARExt
 			
 			// Check 3: Compare Time Stamp
 			// get local timestamp
-			RemoteQCARDataSetInfo l_info = RemoteQCARDataSetInfo.Load(Id);
-			if (l_info==null)	// load local data failed
+			RemoteQCARDataSetInfo localInfo = RemoteQCARDataSetInfo.Load(Id);
+			if (localInfo==null)	// load local data failed
 				return true;
 			
 			// Timestamps must parse as int; a malformed or too large value throws instead of
 			// forcing a download.
-			int localTimeStamp = int.Parse(l_info.TimeStamp);
-			int remoteTimeStamp = int.Parse(r_info.TimeStamp);
+			int localTimeStamp = int.Parse(localInfo.TimeStamp);
+			int remoteTimeStamp = int.Parse(remoteInfo.TimeStamp);
 			
 			return remoteTimeStamp > localTimeStamp;
 		}
@@ -197,12 +197,12 @@ namespace QCARExt
 		
 		public void Refresh(DownloadableInfo info, bool checkMd5, bool force, bool now)
 		{
-			bool do_refresh = false;
+			bool needRefresh = false;
 			
 			if (force == true)
-				do_refresh = true;
+				needRefresh = true;
 			else
-				do_refresh = IsObsolete(info);
+				needRefresh = IsObsolete(info);
 			
 			dataSetInfo = (RemoteQCARDataSetInfo)info;
 			// Reset on every call, even without a download, so results from an earlier refresh
@@ -210,7 +210,7 @@ namespace QCARExt
 			xmlDownloadResult = new RemoteFileDownloadWorker.DownloadResult();
 			datDownloadResult = new RemoteFileDownloadWorker.DownloadResult();
 			
-			if (do_refresh)
+			if (needRefresh)
 			{
 				// Create Folder
 				LocalFileManager.Instance.CreateQCARDataSetDir(dataSetInfo.Id);

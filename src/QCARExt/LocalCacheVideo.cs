@@ -40,7 +40,7 @@ namespace QCARExt
 		/// </summary>
 		public bool IsObsolete(DownloadableInfo info)
 		{
-			RemoteARObjectInfo_Video r_info = (RemoteARObjectInfo_Video)info;
+			RemoteARObjectInfo_Video remoteInfo = (RemoteARObjectInfo_Video)info;
 			
 			// Check 1: PlayerPrefs Record
 			if (!IsRecordExist())
@@ -52,13 +52,13 @@ namespace QCARExt
 			
 			// Check 3: Compare Time Stamp
 			// get local timestamp
-			RemoteARObjectInfo_Video l_info = RemoteARObjectInfo_Video.Load(Id);
-			if (l_info==null)	// load local data failed
+			RemoteARObjectInfo_Video localInfo = RemoteARObjectInfo_Video.Load(Id);
+			if (localInfo==null)	// load local data failed
 				return true;
 			
 			// Both values must be int strings; int.Parse throws otherwise.
-			int localTimeStamp = int.Parse(l_info.TimeStamp);
-			int remoteTimeStamp = int.Parse(r_info.TimeStamp);
+			int localTimeStamp = int.Parse(localInfo.TimeStamp);
+			int remoteTimeStamp = int.Parse(remoteInfo.TimeStamp);
 			
 			return remoteTimeStamp > localTimeStamp;
 		}
@@ -116,18 +116,18 @@ namespace QCARExt
 		
 		public void Refresh(DownloadableInfo info, bool checkMd5, bool force, bool now)
 		{
-			bool do_refresh = false;
+			bool needRefresh = false;
 			
 			if (force == true)
-				do_refresh = true;
+				needRefresh = true;
 			else
-				do_refresh = IsObsolete(info);
+				needRefresh = IsObsolete(info);
 			
 			// Kept even when no download starts, so a pending callback saves the info from the
 			// most recent Refresh call.
 			videoInfo = (RemoteARObjectInfo_Video)info;
 			
-			if (do_refresh)
+			if (needRefresh)
 			{
 				// Create Folder
 				LocalFileManager.Instance.CreateVideoDir(videoInfo.Id);

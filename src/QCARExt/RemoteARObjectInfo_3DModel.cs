@@ -55,14 +55,14 @@ namespace QCARExt
 			string key = ComposePrefKey(id);
 			if (!PlayerPrefs.HasKey(key)) return null;
 			
-			return Parse(Json.Deserialize(Utils.GetEncrypedPlayerPrefString(key)) as IDictionary);
+			return Parse(Json.Deserialize(Utils.GetEncryptedPlayerPrefString(key)) as IDictionary);
 		}
 		
 		public static bool Save(RemoteARObjectInfo_3DModel info)
 		{
 			if (info == null) return false;
 			
-			Utils.SetEncrypedPlayerPrefString(ComposePrefKey(info.Id), info.ToJson());
+			Utils.SetEncryptedPlayerPrefString(ComposePrefKey(info.Id), info.ToJson());
 			return true;
 		}
 		

@@ -142,7 +142,7 @@ namespace QCARExt{
 		StartCoroutine (Download (url, string.Empty, pathname, callback, progressCallback, false));
 	    }
 
-	    public void DownLoadAsyncWitchMd5Check(string url, string md5, string pathname, OnDownloadFinished callback, OnDownloadProgress progressCallback){
+	    public void DownLoadAsyncWithMd5Check(string url, string md5, string pathname, OnDownloadFinished callback, OnDownloadProgress progressCallback){
 		StartCoroutine(Download (url, md5, pathname, callback, progressCallback, true));
 	    }
 	    
@@ -248,7 +248,7 @@ namespace QCARExt{
 		string key = ComposePrefKey(id);
 		if(!UnityEngine.PlayerPrefs.HasKey(key)) return null;
 		
-		string s = Utils.GetEncrypedPlayerPrefString(key);
+		string s = Utils.GetEncryptedPlayerPrefString(key);
 		
 		IDictionary dict = Json.Deserialize(s) as IDictionary;
 		return RemoteImageInfo.Parse(dict);
@@ -263,9 +263,7 @@ namespace QCARExt{
 
 		string key = ComposePrefKey(info.Id);
 		
-		string s = info.ToJson();
-		
-		Utils.SetEncrypedPlayerPrefString(key, s);
+		Utils.SetEncryptedPlayerPrefString(key, info.ToJson());
 		
 		return true;
 	}
@@ -287,9 +285,7 @@ namespace QCARExt{
 	}
 
 	public string ToJson(){
-		Dictionary<string, object> dict = ToDict ();
-		string s = QCARExt.MiniJSON.Json.Serialize(dict);
-		return s;
+		return Json.Serialize(ToDict());
 	}
 	    
 	public string GenSaveDir(){
@@ -386,7 +382,7 @@ namespace QCARExt{
 		string key = ComposePrefKey(id);
 		if(!UnityEngine.PlayerPrefs.HasKey(key)) return null;
 		
-		string s = Utils.GetEncrypedPlayerPrefString(key);
+		string s = Utils.GetEncryptedPlayerPrefString(key);
 		
 		IDictionary dict = Json.Deserialize(s) as IDictionary;
 		if(dict == null) return null;
@@ -398,9 +394,7 @@ namespace QCARExt{
 	public static bool Save(RemoteQCARDataSetInfo info){
 		string key = ComposePrefKey(info.Id);
 		
-		string s = info.ToJson();
-		
-		Utils.SetEncrypedPlayerPrefString(key, s);
+		Utils.SetEncryptedPlayerPrefString(key, info.ToJson());
 		
 		return true;
 	}
@@ -420,9 +414,7 @@ namespace QCARExt{
 	}
 	
 	public string ToJson(){
-		Dictionary<string, object> dict = ToDict();
-		string s = QCARExt.MiniJSON.Json.Serialize(dict);
-		return s;
+		return Json.Serialize(ToDict());
 	}
 	
 	public string GenSaveDir(){
@@ -570,7 +562,7 @@ namespace QCARExt{
 	    
 	private IEnumerator PrepareTexture(){
 		// When no location has been saved, the query uses Mainland.
-		string lastLocationString = PlayerPrefs.GetString("lastLoadLocation", Location.Mainland.ToString());
+		string lastLocationString = PlayerPrefs.GetString(Config.LastLoadLocationPrefKey, Location.Mainland.ToString());
 		string resQueryUrl = WebAPI.ComposeResourceQueryUrl("image", ImageId, lastLocationString);
 		
 		// Report resource query time
@@ -664,8 +656,8 @@ namespace QCARExt{
 	    /// <summary>
 	    /// Only this setter starts preparation. The other setters just change fields.
 	    /// </summary>
-	    public override void SetVideoInfo(int lowResVideId, int highResVideoId, bool autoPlay, int loop, int transparentType, Color chroma, float thresh1, float thresh2, bool fullScreen){
-		LowResVideoId = lowResVideId;
+	    public override void SetVideoInfo(int lowResVideoId, int highResVideoId, bool autoPlay, int loop, int transparentType, Color chroma, float thresh1, float thresh2, bool fullScreen){
+		LowResVideoId = lowResVideoId;
 		HighResVideoId = highResVideoId;
 		AutoPlay = autoPlay;
 		Loop = loop;
@@ -805,17 +797,17 @@ namespace QCARExt{
 	/// </summary>
 	private void FindTrackableBehaviour(){
 		Transform t = gameObject.transform.parent;
-		GameObject tableBehaviourParent = null;
+		GameObject trackableParent = null;
 		while(t != null){
 		    if(t.GetComponent<TrackableBehaviour>() != null){
-			tableBehaviourParent = t.gameObject;
+			trackableParent = t.gameObject;
 			break;
 		    }
-		    t = t.transform.parent;
+		    t = t.parent;
 		}
 		
-		if(tableBehaviourParent != null){
-		    trackableBehaviour =(TrackableBehaviour) tableBehaviourParent.GetComponent<TrackableBehaviour>();
+		if(trackableParent != null){
+		    trackableBehaviour = trackableParent.GetComponent<TrackableBehaviour>();
 		}
 	}
 	    
@@ -824,7 +816,7 @@ namespace QCARExt{
 	string optimalResId;
 	private IEnumerator PrepareVideo(){
 		// Determining optimal resource id
-		string lastLocationString = PlayerPrefs.GetString("lastLoadLocation", Location.Mainland.ToString());
+		string lastLocationString = PlayerPrefs.GetString(Config.LastLoadLocationPrefKey, Location.Mainland.ToString());
 		// The chosen id is used for the query, the cache entry and the playback path, so all three
 		// must stay the same.
 		optimalResId = OptimalVideoResPicker.LowResIdOrHighResId(LowResVideoId.ToString(), HighResVideoId.ToString());
@@ -939,14 +931,13 @@ namespace QCARExt{
 		videoGo.transform.parent = gameObject.transform;
 		// X and Y scale start at zero, so the video is invisible until something else rescales it.
 		videoGo.transform.localScale = new Vector3(0, 0, 0.1f);
-		videoGo.transform.localPosition = new Vector3(0, 0, 0);
+		videoGo.transform.localPosition = Vector3.zero;
 		videoGo.transform.localRotation = Quaternion.identity;
 		
 		videoGo.SetActive(true);
 		
 		video = videoGo.GetComponent<DynamicVideoPlaybackBehaviour>();
-		DynamicVideoPlaybackBehaviour videoPlayer = videoGo.GetComponent<DynamicVideoPlaybackBehaviour>();
-		videoPlayer.m_path = LocalFileManager.Instance.ComposeVideoFileFullPath(optimalResId);
+		video.m_path = LocalFileManager.Instance.ComposeVideoFileFullPath(optimalResId);
 		
 				
 		// The handler is added to the target's GameObject, not this one, so OnDestroy has to

@@ -13,9 +13,9 @@ namespace QCARExt
 	{
 		/// <summary>
 		/// Returns null when the key is absent or its value was not written by
-		/// SetEncrypedPlayerPrefString.
+		/// SetEncryptedPlayerPrefString.
 		/// </summary>
-		public static string GetEncrypedPlayerPrefString(string key)
+		public static string GetEncryptedPlayerPrefString(string key)
 		{
 			if (!PlayerPrefs.HasKey(key))
 				return null;
@@ -33,7 +33,7 @@ namespace QCARExt
 		/// <summary>
 		/// Stores the value naive-bit encrypted and Base64 encoded, so the pref file holds no plain text.
 		/// </summary>
-		public static void SetEncrypedPlayerPrefString(string key, string value)
+		public static void SetEncryptedPlayerPrefString(string key, string value)
 		{
 			byte[] data = DataCryptography.NaiveBitEncryptData(Encoding.UTF8.GetBytes(value ?? string.Empty), BundleCryptoConfig.Naive_Bit_Crypto_Key_Ver2_0_0);
 			PlayerPrefs.SetString(key, Convert.ToBase64String(data));
