@@ -46,8 +46,8 @@ namespace EvlaVik
 		}
 
 		private void UnpackWorker(object args) {
-			DecryptionThreadArgs decoArgs = args as DecryptionThreadArgs;
-			decoArgs.dstBytes = BundleCryptography.UnpackAssetBundle(decoArgs.srcBytes);
+			DecryptionThreadArgs threadArgs = args as DecryptionThreadArgs;
+			threadArgs.dstBytes = BundleCryptography.UnpackAssetBundle(threadArgs.srcBytes);
 		}
 
 		private IEnumerator UnpackDataAsync(byte[] rawBytes, LoadCallback callback) 

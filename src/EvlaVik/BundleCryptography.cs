@@ -6,46 +6,44 @@ namespace EvlaVik
 	{
 		private static byte[] Pack_Ver1_0_0(byte[] data)
 		{
-		    var encrypedData = DataCryptography.TripleDESEncryptData(data, 
+		    var encryptedData = DataCryptography.TripleDESEncryptData(data, 
 		        BundleCryptoConfig.Triple_DES_Crypto_Key_Ver1_0_0, BundleCryptoConfig.Triple_DES_Crypto_IV_Ver1_0_0);
-		    return AddBundleHeader(encrypedData, 0, 0);
+		    return AddBundleHeader(encryptedData, (uint)BundleVersion.Ver1_0_0, (uint)BundleGeneration.Gen_0);
 		}
 		
 		private static byte[] Unpack_Ver1_0_0(byte[] encryptedData)
 		{
-		    var data = DataCryptography.TripleDESDecryptData(encryptedData, 
+		    return DataCryptography.TripleDESDecryptData(encryptedData, 
 		        BundleCryptoConfig.Triple_DES_Crypto_Key_Ver1_0_0, BundleCryptoConfig.Triple_DES_Crypto_IV_Ver1_0_0);
-		    return data;
 		}
 		
 		private static byte[] Pack_Ver2_0_0(byte[] data)
 		{
-		    var encrypedData = DataCryptography.NaiveBitEncryptData(data,
+		    var encryptedData = DataCryptography.NaiveBitEncryptData(data,
 		        BundleCryptoConfig.Naive_Bit_Crypto_Key_Ver2_0_0);
-		    return AddBundleHeader(encrypedData, 1, 0);
+		    return AddBundleHeader(encryptedData, (uint)BundleVersion.Ver2_0_0, (uint)BundleGeneration.Gen_0);
 		}
 		
 		private static byte[] Unpack_Ver2_0_0(byte[] encryptedData)
 		{
-		    var data = DataCryptography.NaiveBitDecryptData(encryptedData,
+		    return DataCryptography.NaiveBitDecryptData(encryptedData,
 		        BundleCryptoConfig.Naive_Bit_Crypto_Key_Ver2_0_0);
-		    return data;
 		}
 		
 		public static byte[] PackAssetBundle(byte[] data, BundleVersion version) 
 		{
-			byte[] encryData = null;
+			byte[] bundleData = null;
 			switch (version) {
 			case BundleVersion.Ver1_0_0:
-				encryData = Pack_Ver1_0_0(data);
+				bundleData = Pack_Ver1_0_0(data);
 				break;
             case BundleVersion.Ver2_0_0:
-                encryData = Pack_Ver2_0_0(data);
+                bundleData = Pack_Ver2_0_0(data);
                 break;
 			default:
                 break;
 			}
-			return encryData;
+			return bundleData;
 		}
 
 		public static byte[] UnpackAssetBundle(byte[] bundleData)
@@ -60,10 +58,10 @@ namespace EvlaVik
 		    byte[] unpackedData = null;
 		    uint bundleVersion = BytesToUint(header);
 			switch (bundleVersion) {
-			case 0:
+			case (uint)BundleVersion.Ver1_0_0:
 			    unpackedData = Unpack_Ver1_0_0(packedData);
 				break;
-            case 1:
+            case (uint)BundleVersion.Ver2_0_0:
                 unpackedData = Unpack_Ver2_0_0(packedData);
                 break;
 			default:
@@ -74,11 +72,11 @@ namespace EvlaVik
 
 		private static byte[] AddBundleHeader(byte[] data, uint bundleVersion, uint bundleGeneration)
 		{
-		    byte[] encryData = new byte[data.Length+128];
-		    UintToBytes(bundleVersion).CopyTo(encryData, 0);
-		    UintToBytes(bundleGeneration).CopyTo(encryData, 4);
-		    data.CopyTo(encryData, 128);
-		    return encryData;
+		    byte[] bundleData = new byte[data.Length+128];
+		    UintToBytes(bundleVersion).CopyTo(bundleData, 0);
+		    UintToBytes(bundleGeneration).CopyTo(bundleData, 4);
+		    data.CopyTo(bundleData, 128);
+		    return bundleData;
 		}
 		
 		private static byte[] UintToBytes(uint i)  

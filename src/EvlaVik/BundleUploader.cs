@@ -6,7 +6,7 @@ namespace EvlaVik
 {
 	public class BundleUploader : MonoBehaviour {
 
-		private const string Crpyto_Bundle_Extend = ".easyarbundle";
+		private const string Crypto_Bundle_Extension = ".easyarbundle";
 		private static BundleUploader m_Instance = null;
 		public static BundleUploader Instance 
 		{
@@ -52,10 +52,10 @@ namespace EvlaVik
 			{
 				string objName = SelectedAssets[0].name.Replace(".prefab", string.Empty);
 				
-				if(File.Exists(Application.dataPath + "/StreamingAssets/" + objName + "/" + objName + platform + Crpyto_Bundle_Extend))
+				if(File.Exists(Application.dataPath + "/StreamingAssets/" + objName + "/" + objName + platform + Crypto_Bundle_Extension))
 				{                   
-					Debug.Log("Upload file : " + Application.dataPath + "/StreamingAssets/" + objName + "/" + objName + platform + Crpyto_Bundle_Extend);
-					FileStream fs = new FileStream(Application.dataPath + "/StreamingAssets/" + objName + "/" + objName + platform + Crpyto_Bundle_Extend, FileMode.Open);
+					Debug.Log("Upload file : " + Application.dataPath + "/StreamingAssets/" + objName + "/" + objName + platform + Crypto_Bundle_Extension);
+					FileStream fs = new FileStream(Application.dataPath + "/StreamingAssets/" + objName + "/" + objName + platform + Crypto_Bundle_Extension, FileMode.Open);
 					BinaryReader br = new BinaryReader(fs);
 					byte[] data = br.ReadBytes((int)fs.Length);
 					br.Close();
@@ -100,7 +100,7 @@ namespace EvlaVik
 					}
 
 					form.AddField("Model3dInfo[model3d]", string.Empty);
-					form.AddBinaryData("Model3dInfo[model3d]", data, objName + Crpyto_Bundle_Extend, null);
+					form.AddBinaryData("Model3dInfo[model3d]", data, objName + Crypto_Bundle_Extension, null);
 
 					WWW www = new WWW("http://model3d.contentserver.example/index.php?r=Model3dResAPI/UpdateModel3dInfo", form);
 					yield return www;

@@ -86,7 +86,7 @@ namespace QCARExt
             // Disable rendering:
             Renderer[] rendererComponents = GetComponentsInChildren<Renderer>();
             Collider[] colliderComponents = GetComponentsInChildren<Collider>();
-            Light[] lightComponets = GetComponentsInChildren<Light>();
+            Light[] lightComponents = GetComponentsInChildren<Light>();
 
             foreach (Renderer component in rendererComponents)
             {
@@ -96,7 +96,7 @@ namespace QCARExt
             {
                 component.enabled = false;
             }
-            foreach (Light component in lightComponets)
+            foreach (Light component in lightComponents)
             {
                 component.enabled = false;
             }
@@ -107,7 +107,7 @@ namespace QCARExt
             // Enable rendering:
             Renderer[] rendererComponents = GetComponentsInChildren<Renderer>();
             Collider[] colliderComponents = GetComponentsInChildren<Collider>();
-            Light[] lightComponets = GetComponentsInChildren<Light>();
+            Light[] lightComponents = GetComponentsInChildren<Light>();
 
             foreach (Renderer component in rendererComponents)
             {
@@ -117,7 +117,7 @@ namespace QCARExt
             {
                 component.enabled = true;
             }
-            foreach (Light component in lightComponets)
+            foreach (Light component in lightComponents)
             {
                 component.enabled = true;
             }
@@ -163,7 +163,7 @@ namespace QCARExt
                         instanceModel.transform.RotateAround(Vector3.zero, Vector3.up, -90f);
                     }
                     instanceModel.SetActive(true);
-                    GetComponent<TrackableStatusHelperBehaviour>().IsARContendLoaded = true;
+                    GetComponent<TrackableStatusHelperBehaviour>().IsARContentLoaded = true;
                 }
                 catch (Exception e)
                 {
@@ -203,7 +203,7 @@ namespace QCARExt
             {
                 DestroyObject(mModel);
                 mModel = null;
-                GetComponent<TrackableStatusHelperBehaviour>().IsARContendLoaded = false;
+                GetComponent<TrackableStatusHelperBehaviour>().IsARContentLoaded = false;
             }
             else
             {

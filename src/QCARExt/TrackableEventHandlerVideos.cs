@@ -25,7 +25,7 @@ namespace QCARExt
         private float distanceToCamera;
         private float mVideoCurrentPosition = 0f;
         private float mCurrentVolume;
-        private int loop;
+        private int playCount;
         private bool forcePauseVideo;
         private bool videoEndBroadcast;
         public bool autoScale = true;
@@ -120,12 +120,12 @@ namespace QCARExt
                 else if (video.CurrentState == DynamicVideoPlayerHelper.MediaState.REACHED_END)
                 {
                     // Replay video if it reaches the end
-                    if (loop < MaxLoopCount)
+                    if (playCount < MaxLoopCount)
                     {
                         if (Config.EnableDebugLog())
                             Debug.Log("Video Has ended, playing again");
                         video.VideoPlayer.Play(false, 0f);
-                        loop++;
+                        playCount++;
                     }
                     else if (RedirectUrl != null && RedirectUrl != string.Empty && !videoEndBroadcast)
                     {
@@ -194,17 +194,17 @@ namespace QCARExt
         {
             if (video != null && !IsVideoLoaded)
             {
-                // This local shadows the field this.loop and only tells the player whether looping
-                // is allowed. Load resumes from the last paused position.
-                var loop = MaxLoopCount > 0;
-                if (video.VideoPlayer.Load(video.m_path, DynamicVideoPlayerHelper.MediaType.ON_TEXTURE, loop, mVideoCurrentPosition))
+                // Tells the player only whether looping is allowed. Load resumes from the last paused
+                // position.
+                var looping = MaxLoopCount > 0;
+                if (video.VideoPlayer.Load(video.m_path, DynamicVideoPlayerHelper.MediaType.ON_TEXTURE, looping, mVideoCurrentPosition))
                 {
                     if (Config.EnableDebugLog())
                         Debug.Log("Loaded Video: " + video.m_path);
                     IsVideoLoaded = true;
-                    GetComponent<TrackableStatusHelperBehaviour>().IsARContendLoaded = true;
+                    GetComponent<TrackableStatusHelperBehaviour>().IsARContentLoaded = true;
                     WaitToSetVideoScale = true;
-                    this.loop = 1;
+                    playCount = 1;
 
                     // Transparent == 2 selects chroma keying. The key colour and the two
                     // thresholds are passed to the material's _Sens and _Cutoff properties.
@@ -214,7 +214,7 @@ namespace QCARExt
                         video.renderer.material.SetFloat("_Sens", Thresh1);
                         video.renderer.material.SetFloat("_Cutoff", Thresh2);
                     }
-                    GetComponent<TrackableStatusHelperBehaviour>().IsARContendLoaded = true;
+                    GetComponent<TrackableStatusHelperBehaviour>().IsARContentLoaded = true;
                 }
             }
         }
@@ -226,7 +226,7 @@ namespace QCARExt
                 if (Config.EnableDebugLog())
                     Debug.Log("UnLoad Video: " + video.m_path);
                 IsVideoLoaded = false;
-                GetComponent<TrackableStatusHelperBehaviour>().IsARContendLoaded = false;
+                GetComponent<TrackableStatusHelperBehaviour>().IsARContentLoaded = false;
             }
         }
 
@@ -244,18 +244,18 @@ namespace QCARExt
                     // up a loop.
                     if (currentStatus == DynamicVideoPlayerHelper.MediaState.READY)
                     {
-                        loop++;
+                        playCount++;
                     }
                 }
                 else if (currentStatus == DynamicVideoPlayerHelper.MediaState.REACHED_END)
                 {
                     // Replay video if it reaches the end
-                    if (loop < MaxLoopCount)
+                    if (playCount < MaxLoopCount)
                     {
                         if (Config.EnableDebugLog())
                             Debug.Log("Video Has ended, playing again");
                         video.VideoPlayer.Play(false, 0f);
-                        loop++;
+                        playCount++;
                     }
                 }
                 else if (currentStatus == DynamicVideoPlayerHelper.MediaState.STOPPED)

@@ -14,26 +14,26 @@ namespace QCARExt
         public event EventCallback OnFound;
         public event EventCallback OnLost;
         public event EventCallback OnARContentActivated;
-        public event EventCallback OnARContentdDisactivated;
+        public event EventCallback OnARContentDeactivated;
         public delegate void EventCallback(GameObject sender);
 
         public bool IsInTracking = false;
         public bool IsARContentDownloaded = false;
         public bool IsUserDefined = false;
 
-        public bool IsARContendLoaded
+        public bool IsARContentLoaded
         {
             get
             {
-                return isARContendLoaded;
+                return isARContentLoaded;
             }
             // Loading content while the target is tracked activates it straight away. Unloading
             // never deactivates it here.
             set
             {
-                isARContendLoaded = value;
+                isARContentLoaded = value;
                 // If target is in tracking and ARContent is created then set ARContentActivated to true
-                if (IsInTracking && isARContendLoaded)
+                if (IsInTracking && isARContentLoaded)
                 {
                     IsARContentActivated = true;
                 }
@@ -51,7 +51,7 @@ namespace QCARExt
             set
             {
                 // If target ARContent is loaded and target is now showing the AR content activate event listeners
-                if (!isARContentActivated && IsARContendLoaded && value)
+                if (!isARContentActivated && IsARContentLoaded && value)
                 {
                     isARContentActivated = true;
                     if (OnARContentActivated != null)
@@ -60,15 +60,15 @@ namespace QCARExt
                 else if (isARContentActivated && !value)
                 {
                     isARContentActivated = false;
-                    if (OnARContentdDisactivated != null)
-                        OnARContentdDisactivated(gameObject);
+                    if (OnARContentDeactivated != null)
+                        OnARContentDeactivated(gameObject);
                 }
             }
         }
 
         public string dataSetId;
         public string markerName;
-        private bool isARContendLoaded = false;
+        private bool isARContentLoaded = false;
         private bool isARContentActivated = false;
         private TrackableBehaviour mTrackableBehaviour;
 
