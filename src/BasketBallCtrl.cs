@@ -37,19 +37,19 @@ public class BasketBallCtrl : MonoBehaviour {
 		else if (ball != m_LastBall)
 		{
 			m_LastBall = ball;
-			int v = -1;
+			int points = -1;
 			// Over 6 units scores 3, over 2.5 scores 2, anything closer subtracts 1; Clamp keeps
 			// the score within 0 to 999.
 			if (distance > 6f)
 			{
-				v = 3;
+				points = 3;
 			}
 			else if (distance > 2.5f)
 			{
-				v = 2;
+				points = 2;
 			}
 
-			m_Score = Mathf.Clamp(m_Score+v, 0, 999);
+			m_Score = Mathf.Clamp(m_Score+points, 0, 999);
 			Debug.Log(m_Score);
 			curScoreUI.NumberValue = m_Score;
 			curScoreUI.GetComponent<PlayMakerFSM>().SendEvent("Shake");

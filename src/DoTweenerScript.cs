@@ -17,13 +17,13 @@ public class DoTweenerScript : MonoBehaviour {
 	/// </summary>
 	public void Play()
 	{
-		UITweener[] UITs = gameObject.GetComponents<UITweener>();
-		foreach(UITweener UIT in UITs)
+		UITweener[] tweeners = gameObject.GetComponents<UITweener>();
+		foreach(UITweener tweener in tweeners)
 		{
-			if(UIT.tweenGroup == 1)
+			if(tweener.tweenGroup == 1)
 			{
-				UIT.enabled= true;
-		    	UIT.Play(true);
+				tweener.enabled= true;
+		    	tweener.Play(true);
 			}
 		}
 	}

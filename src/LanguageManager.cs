@@ -15,10 +15,10 @@ public class LanguageManager : MonoBehaviour {
 		word_ZH_Hant.SetActive(false);
 		word_EN.SetActive(false);
 		
-		Location l = GetLocation();
+		Location location = GetLocation();
 		// Stores the chosen location name so other code can read it through PlayerPrefs.
-		PlayerPrefs.SetString("language",l.ToString());
-		switch (l)
+		PlayerPrefs.SetString("language",location.ToString());
+		switch (location)
         {
             case Location.TaiWan:
                 word_ZH_Hant.SetActive(true);
@@ -37,7 +37,7 @@ public class LanguageManager : MonoBehaviour {
     /// <summary>
     /// Maps language codes to numbers; GetLocation does not read this table.
     /// </summary>
-    private static Dictionary<string,int> cs = new Dictionary<string, int>()
+    private static Dictionary<string,int> languageCodes = new Dictionary<string, int>()
         {
             {"CHS",2},
             {"CHT",4}
@@ -49,25 +49,25 @@ public class LanguageManager : MonoBehaviour {
 	/// </summary>
 	public static Location GetLocation()
 	{
-	    Location l = Location.TaiWan;
+	    Location location = Location.TaiWan;
 
         try
         {
-            using (AndroidJavaObject jObj_LangMgr = new AndroidJavaObject("cn.easyar.utils.LanguageManager"))
+            using (AndroidJavaObject javaLanguageManager = new AndroidJavaObject("cn.easyar.utils.LanguageManager"))
             {
-                string lang = jObj_LangMgr.Call<string>("GetLang");
+                string lang = javaLanguageManager.Call<string>("GetLang");
 
                 switch (lang)
                 {
                     case "CHS":
-                        l = Location.Mainland;
+                        location = Location.Mainland;
                         break;
                     case "CHT":
-                        l = Location.TaiWan;
+                        location = Location.TaiWan;
                         break;
                     case "EN":
                     default:
-                        l = Location.US;
+                        location = Location.US;
                         break;
                 }
             }
@@ -76,9 +76,9 @@ public class LanguageManager : MonoBehaviour {
         {
             Debug.Log(e.ToString());
             BugReporter.Instance.Report("2013001", "70001", "Bug", "Can not get the language.");
-            l = Location.TaiWan;
+            location = Location.TaiWan;
         }
 
-        return l;
+        return location;
 	}
 }

@@ -31,14 +31,14 @@ public class RealBallCtrl : MonoBehaviour {
 		shadow.position = new Vector3(transform.position.x, 0f, transform.position.z);
 		shadow.rotation = Quaternion.identity;
 
-		float d = Vector3.Distance(transform.position, shadow.position);
-		if (d < 5f)
+		float height = Vector3.Distance(transform.position, shadow.position);
+		if (height < 5f)
 		{
 			// Shadow fades with height: alpha 0.5 on the floor, 0.25 at 2.5 units up, and zero at
 			// 5 or more.
-			float v = Mathf.Lerp(0.5f, 0f, d/5f);
+			float alpha = Mathf.Lerp(0.5f, 0f, height/5f);
 
-			shadow.GetChild(0).renderer.material.color = new Color(1f, 1f, 1f, v);
+			shadow.GetChild(0).renderer.material.color = new Color(1f, 1f, 1f, alpha);
 		}
 		else
 		{

@@ -33,12 +33,12 @@ public class RealNumberUI : MonoBehaviour {
 	{
 		// Shows three digits from the hundreds, tens and ones places, e.g. 257 shows 2, 5, 7;
 		// values of 1000 or more lose the extra places.
-		int v = NumberValue%1000/100;
+		int digit = NumberValue%1000/100;
 		// Each array holds one object per digit, indexed by digit value; only the matching one is
 		// shown.
 		for (int i = 0; i < number100.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				number100[i].gameObject.SetActive(true);
 			}
@@ -47,10 +47,10 @@ public class RealNumberUI : MonoBehaviour {
 				number100[i].gameObject.SetActive(false);
 			}
 		}
-		v = NumberValue%100/10;
+		digit = NumberValue%100/10;
 		for (int i = 0; i < number10.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				number10[i].gameObject.SetActive(true);
 			}
@@ -59,10 +59,10 @@ public class RealNumberUI : MonoBehaviour {
 				number10[i].gameObject.SetActive(false);
 			}
 		}
-		v = NumberValue%10;
+		digit = NumberValue%10;
 		for (int i = 0; i < number1.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				number1[i].gameObject.SetActive(true);
 			}

@@ -31,14 +31,14 @@ public class RealTimeUI : MonoBehaviour {
 	private void ChangeTime()
 	{
 		// Splits seconds into mm:ss, e.g. 90 gives 01:30; minutes past 99 wrap.
-		int m = TimeValue/60;
-		int s = TimeValue%60;
+		int minutes = TimeValue/60;
+		int seconds = TimeValue%60;
 
 		// Each digit array is indexed by digit value and only the matching entry stays active.
-		int v = m%100/10;
+		int digit = minutes%100/10;
 		for (int i = 0; i < minute10.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				minute10[i].gameObject.SetActive(true);
 			}
@@ -47,10 +47,10 @@ public class RealTimeUI : MonoBehaviour {
 				minute10[i].gameObject.SetActive(false);
 			}
 		}
-		v = m%10;
+		digit = minutes%10;
 		for (int i = 0; i < minute1.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				minute1[i].gameObject.SetActive(true);
 			}
@@ -60,10 +60,10 @@ public class RealTimeUI : MonoBehaviour {
 			}
 		}
 		//sec
-		v = s%100/10;
+		digit = seconds%100/10;
 		for (int i = 0; i < second10.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				second10[i].gameObject.SetActive(true);
 			}
@@ -72,10 +72,10 @@ public class RealTimeUI : MonoBehaviour {
 				second10[i].gameObject.SetActive(false);
 			}
 		}
-		v = s%10;
+		digit = seconds%10;
 		for (int i = 0; i < second1.Length; ++i)
 		{
-			if (i == v)
+			if (i == digit)
 			{
 				second1[i].gameObject.SetActive(true);
 			}

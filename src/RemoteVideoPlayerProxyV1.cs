@@ -53,8 +53,8 @@ public class RemoteVideoPlayerProxyV1 : MonoBehaviour {
 	/// once, so later field changes don't reach the player.
 	/// </summary>
 	void Awake () {
-		Object remoteTexturePrefab = Resources.Load("SelfDownloadRemoteVideo");
-		GameObject go = Instantiate(remoteTexturePrefab) as GameObject;
+		Object remoteVideoPrefab = Resources.Load("SelfDownloadRemoteVideo");
+		GameObject go = Instantiate(remoteVideoPrefab) as GameObject;
 		RemoteVideo = go.GetComponent<AbstractRemoteVideoPlayerBehaviour>();
 		RemoteVideo.gameObject.transform.parent = this.gameObject.transform;
 		// Resets the transform so the player sits exactly on this object.

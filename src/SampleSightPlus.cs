@@ -41,10 +41,10 @@ public class SampleSightPlus : MonoBehaviour {
 
 	private void Load()
 	{
-		GameObject prefab = Instantiate (Resources.Load ("ARSceneLoader")) as GameObject;
+		GameObject loaderObject = Instantiate (Resources.Load ("ARSceneLoader")) as GameObject;
 		
 		// Each Load makes a new loader object; pressing Load twice runs two loaders side by side.
-		ARSceneLoader sceneLoader = prefab.GetComponent<ARSceneLoader> ();
+		ARSceneLoader sceneLoader = loaderObject.GetComponent<ARSceneLoader> ();
 		// The scene id in the name tells several loader objects apart in the hierarchy.
 		sceneLoader.name = "ARSceneLoader " + sceneId;
 		sceneLoader.OnDownloadProgress += OnDownloadProgress;
@@ -67,9 +67,9 @@ public class SampleSightPlus : MonoBehaviour {
 	{
 		// Found and lost events come from the helper on the target object, so they can only be
 		// hooked once the target is ready.
-		TrackableStatusHelperBehaviour status = args.ImageTargetGo.GetComponent <TrackableStatusHelperBehaviour> ();
-		status.OnFound += OnFound;
-		status.OnLost += OnLost;
+		TrackableStatusHelperBehaviour statusHelper = args.ImageTargetGo.GetComponent <TrackableStatusHelperBehaviour> ();
+		statusHelper.OnFound += OnFound;
+		statusHelper.OnLost += OnLost;
 	}
 	
 	

@@ -14,8 +14,7 @@ public class ScreenBallCtrl : MonoBehaviour {
 	void Update () {
 		// Pins this object to the bottom centre of the view, 3 units in front of the camera, every
 		// frame, so each ball spawns there.
-		Vector3 point = Camera.main.ViewportToWorldPoint(new Vector3(0.5f, 0.05f, 3.0f));
-		transform.position = point;
+		transform.position = Camera.main.ViewportToWorldPoint(new Vector3(0.5f, 0.05f, 3.0f));
 		if(m_HasPress == false)
 		{
 			if(Input.touchCount != 0)

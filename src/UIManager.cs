@@ -180,9 +180,9 @@ public class UIManager : MonoBehaviour {
 
         // Assumes every image target carries a TrackableStatusHelperBehaviour; a target without
         // one throws here.
-        TrackableStatusHelperBehaviour stb = args.ImageTargetGo.GetComponent<TrackableStatusHelperBehaviour>();
-        stb.OnFound += OnFound;
-        stb.OnLost += OnLost;
+        TrackableStatusHelperBehaviour statusHelper = args.ImageTargetGo.GetComponent<TrackableStatusHelperBehaviour>();
+        statusHelper.OnFound += OnFound;
+        statusHelper.OnLost += OnLost;
 
         // The indicator is named "loading" because OnFound, OnLost and OnImageTargetWithVideoReady
         // find it by that child name.
@@ -197,23 +197,23 @@ public class UIManager : MonoBehaviour {
 
 	public void OnImageTargetWithVideoReady(object sender, ImageTargetWithVideoReadyEventArgs args)
 	{
-		Transform trans = args.ImageTargetGo.transform.FindChild("loading");
-        if (trans != null)
+		Transform loading = args.ImageTargetGo.transform.FindChild("loading");
+        if (loading != null)
         {
-            Destroy(trans.gameObject);
+            Destroy(loading.gameObject);
         }
     }
 
 	/// <summary>
 	/// Waits three seconds after the video is ready before placing the end screen on the target.
 	/// </summary>
-	IEnumerator AddEndShow(Transform trans)
+	IEnumerator AddEndShow(Transform target)
 	{
 		yield return new WaitForSeconds(3f);
 		
 		GameObject showObj = Instantiate(arEndShowPrefab) as GameObject;
         showObj.name = "endShow";
-        showObj.transform.parent = trans;
+        showObj.transform.parent = target;
         showObj.transform.localScale = Vector3.one;
         showObj.transform.localPosition = new Vector3(0, -0.01f, 0);
         showObj.transform.localRotation = Quaternion.identity;
@@ -244,10 +244,10 @@ public class UIManager : MonoBehaviour {
 
         imageTarget = args.ImageTargetGo;
 
-        TrackableEventHandlerVideos teh =imageTarget.GetComponent<TrackableEventHandlerVideos>();
+        TrackableEventHandlerVideos videoHandler = imageTarget.GetComponent<TrackableEventHandlerVideos>();
 
         // An empty or null redirect URL means no end screen is added.
-        _redirectUrl = teh.RedirectUrl;
+        _redirectUrl = videoHandler.RedirectUrl;
         Debug.Log("RedirectUrl: " + _redirectUrl);
 
         if (_redirectUrl != null && _redirectUrl != string.Empty)
@@ -262,11 +262,11 @@ public class UIManager : MonoBehaviour {
     /// </summary>
     public void OnFound(GameObject sender)
     {
-        Transform trans = sender.transform.FindChild("loading");
-        if (trans != null)
+        Transform loading = sender.transform.FindChild("loading");
+        if (loading != null)
         {
-            Renderer[] renders = trans.gameObject.GetComponentsInChildren<Renderer>();
-            foreach (Renderer r in renders)
+            Renderer[] renderers = loading.gameObject.GetComponentsInChildren<Renderer>();
+            foreach (Renderer r in renderers)
             {
                 r.enabled = true;
             }
@@ -281,11 +281,11 @@ public class UIManager : MonoBehaviour {
 
     public void OnLost(GameObject sender)
     {
-        Transform trans = sender.transform.FindChild("loading");
-        if (trans != null)
+        Transform loading = sender.transform.FindChild("loading");
+        if (loading != null)
         {
-            Renderer[] renders = trans.gameObject.GetComponentsInChildren<Renderer>();
-            foreach (Renderer r in renders)
+            Renderer[] renderers = loading.gameObject.GetComponentsInChildren<Renderer>();
+            foreach (Renderer r in renderers)
             {
                 r.enabled = false;
             }
@@ -308,22 +308,22 @@ public class UIManager : MonoBehaviour {
         }
         else if (args.RemoteFileInfo is RemoteARObjectInfo_Video)
         {
-            RemoteARObjectInfo_Video ro = (args.RemoteFileInfo as RemoteARObjectInfo_Video);
-            url = ro.Url;
-            Debug.Log("________________OnDownloadFinish Video success : " + ro.Id);
+            RemoteARObjectInfo_Video videoInfo = (args.RemoteFileInfo as RemoteARObjectInfo_Video);
+            url = videoInfo.Url;
+            Debug.Log("________________OnDownloadFinish Video success : " + videoInfo.Id);
 			
 			//Umeng start
-			Umeng.Analytics.EventEndWithPrimarykey(Event_AR_Resource_Loaded,ro.Id);
+			Umeng.Analytics.EventEndWithPrimarykey(Event_AR_Resource_Loaded,videoInfo.Id);
 			//Umeng end
         }
         else if (args.RemoteFileInfo is RemoteARObjectInfo_3DModel)
         {
-            RemoteARObjectInfo_3DModel ro = (args.RemoteFileInfo as RemoteARObjectInfo_3DModel);
-            url = ro.Url;
-            Debug.Log("Download 3DModel success : " + ro.Id);
+            RemoteARObjectInfo_3DModel modelInfo = (args.RemoteFileInfo as RemoteARObjectInfo_3DModel);
+            url = modelInfo.Url;
+            Debug.Log("Download 3DModel success : " + modelInfo.Id);
 			
 			//Umeng start
-			Umeng.Analytics.EventEndWithPrimarykey(Event_AR_Resource_Loaded,ro.Id);
+			Umeng.Analytics.EventEndWithPrimarykey(Event_AR_Resource_Loaded,modelInfo.Id);
 			//Umeng end
         }
 

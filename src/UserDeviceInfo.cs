@@ -13,8 +13,8 @@ public class UserDeviceInfo : MonoBehaviour {
         {
             if (instance == null)
             {
-                GameObject _instance = new GameObject("UserDeviceInfo");
-                instance = _instance.AddComponent<UserDeviceInfo>();
+                GameObject go = new GameObject("UserDeviceInfo");
+                instance = go.AddComponent<UserDeviceInfo>();
             }
             return instance;
         }
